@@ -1,0 +1,9 @@
+namespace Belsarel.VI.Core.Data
+{
+    public enum KernelShape
+    {
+        Rect,
+        Ellipse,
+        Cross,
+    }
+}

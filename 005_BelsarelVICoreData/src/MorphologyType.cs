@@ -1,0 +1,10 @@
+namespace Belsarel.VI.Core.Data
+{
+    public enum MorphologyType
+    {
+        Erode,
+        Dilate,
+        Open,
+        Close,
+    }
+}

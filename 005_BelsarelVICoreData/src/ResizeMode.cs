@@ -1,0 +1,9 @@
+namespace Belsarel.VI.Core.Data
+{
+    public enum ResizeMode
+    {
+        Linear,
+        Lanczos4,
+        Nearest,
+    }
+}

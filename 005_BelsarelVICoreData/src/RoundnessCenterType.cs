@@ -1,0 +1,13 @@
+namespace Belsarel.VI.Core.Data
+{
+    /// <summary>
+    /// Center methods for roundness, one for each CalculateRoundness variant.
+    /// </summary>
+    public enum RoundnessCenterType
+    {
+        MZC,
+        LSC,
+        MIC,
+        MCC
+    }
+}

@@ -1,0 +1,15 @@
+namespace Belsarel.VI.Core.Data
+{
+    public enum StringComparisonOperator
+    {
+        Equal,
+        EqualOrdinalIgnoreCase,
+        NotEqual,
+        NotEqualOrdinalIgnoreCase,
+        Include,
+        IncludeOrdinalIgnoreCase,
+        NotInclude,
+        NotIncludeOrdinalIgnoreCase,
+        RegularExpression,
+    }
+}

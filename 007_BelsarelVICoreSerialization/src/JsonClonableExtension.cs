@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+
+namespace Belsarel.VI.Core.Serialization
+{
+    public static class JsonClonableExtension
+    {
+        /// <summary>
+        /// クローンを作成する。（複雑な派生に対してクローンメソッドを提供できないときに使用する）。
+        /// </summary>
+        /// <typeparam name="T">複製する型。</typeparam>
+        /// <param name="self">元のインスタンス。</param>
+        /// <param name="knownTypes">複製する型の派生フィールドの型。</param>
+        /// <returns>複製したインスタンス。</returns>
+        public static T Clone<T>(this T self, IEnumerable<Type> knownTypes = null) where T : IJsonClonable
+        {
+            string _Json = JsonSerializer.ToJsonString(self, knownTypes);
+            return JsonSerializer.FromJsonString<T>(_Json, knownTypes);
+        }
+    }
+}
