@@ -10,6 +10,8 @@ using NLog.Targets.Wrappers;
 
 namespace Belsarel.VI.Core.Logging.NLog
 {
+	using LogManager = global::NLog.LogManager;
+
 	/// <summary>NLog ライブラリを使用したロガーを表します。</summary>
 	public class NLogLogger : ILogger
 	{
@@ -247,10 +249,10 @@ namespace Belsarel.VI.Core.Logging.NLog
 			};
 
 			// ログ出力
-			this.logger.Log(typeof(Logger), nlogEvent);
+			this.logger.Log(typeof(NLogLogger), nlogEvent);
 
 			// イベント用の出力を行う
-			if (isEvent) this.eventLogger.Log(typeof(Logger), nlogEvent);
+			if (isEvent) this.eventLogger.Log(typeof(NLogLogger), nlogEvent);
 		}
 
 		/// <summary>デバッグレベルのログを発生させます。</summary>
@@ -266,7 +268,7 @@ namespace Belsarel.VI.Core.Logging.NLog
 		public void Error(string message, Exception exception = null, bool isEvent = false) => this.Log(new LogEntry(LoggingEventType.Error, message, exception), isEvent: isEvent);
 
 		/// <summary>詳細情報レベルのログを発生させます。</summary>
-		public void Trace(string message, Exception exception = null) => this.Log(new LogEntry(LoggingEventType.Verbose, message, exception));
+		public void Trace(string message, Exception exception = null) => this.Log(new LogEntry(LoggingEventType.Trace, message, exception));
 
 		/// <summary>最小ログ出力レベルを変更します。</summary>
 		/// <param name="minLogLevel">新しい最小ログ出力レベル。</param>

@@ -28,7 +28,7 @@ namespace Belsarel.VI.Core.Logging.NLog
 
 		/// <summary>フォーマット</summary>
 		[DataMember(Name = "layout")]
-		public string Layout { get; set; } = "${longdate} ${level} ${aspnet-traceidentifier} ${machinename} ${environment:AspNetCoreEnvironment} ${callsite} => ${message} ${exception:format=tostring} ${all-event-properties:format=[key]:[value]}";
+		public string Layout { get; set; } = "${longdate} ${level} ${aspnet-traceidentifier} ${machinename} ${environment:AspNetCoreEnvironment} ${callsite} => ${message} ${exception:format=tostring} ${all-event-properties:format=[key]\\:[value]}";
 
 		/// <summary>アーカイブタイミング設定 https://github.com/NLog/NLog/wiki/File-target_ArchiveEvery-attribute</summary>
 		[DataMember(Name = "archiveEvery")]
@@ -171,7 +171,7 @@ namespace Belsarel.VI.Core.Logging.NLog
 		private void JsonConfig_OnDeserializing(StreamingContext context)
 		{
 			// フォーマットを指定
-			this.Layout = "${longdate} ${level} ${callsite} ${all-event-properties:format=[key]:[value]} => ${message} ${exception:format=tostring}";
+			this.Layout = "${longdate} ${level} ${callsite} ${all-event-properties:format=[key]\\:[value]} => ${message} ${exception:format=tostring}";
 
 			// アーカイブ周期
 			this.ArchiveEvery = FileArchivePeriod.Day;

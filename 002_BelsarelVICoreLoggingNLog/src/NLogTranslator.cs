@@ -23,7 +23,7 @@ namespace Belsarel.VI.Core.Logging.NLog
 					return LogLevel.Warn;
 				case LoggingEventType.Error:
 					return LogLevel.Error;
-				case LoggingEventType.Verbose:
+				case LoggingEventType.Trace:
 					return LogLevel.Trace;
 				case LoggingEventType.Fatal:
 					return LogLevel.Fatal;
@@ -47,7 +47,7 @@ namespace Belsarel.VI.Core.Logging.NLog
 					return LogLevel.Warn.ToString();
 				case LoggingEventType.Error:
 					return LogLevel.Error.ToString();
-				case LoggingEventType.Verbose:
+				case LoggingEventType.Trace:
 					return LogLevel.Trace.ToString();
 				case LoggingEventType.Fatal:
 					return LogLevel.Fatal.ToString();
@@ -71,7 +71,7 @@ namespace Belsarel.VI.Core.Logging.NLog
 			else if (nlogLevel == LogLevel.Error.ToString())
 				return LoggingEventType.Error;
 			else if (nlogLevel == LogLevel.Trace.ToString())
-				return LoggingEventType.Verbose;
+				return LoggingEventType.Trace;
 			else if (nlogLevel == LogLevel.Fatal.ToString())
 				return LoggingEventType.Fatal;
 			else
