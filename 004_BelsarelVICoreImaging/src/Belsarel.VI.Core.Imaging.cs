@@ -4,6 +4,9 @@ using Belsarel.VI.Core.Logging;
 
 namespace Belsarel.VI.Core.Imaging;
 
+// Obfuscated copies of DeviceEnvironment.cs and ImageType.cs (they call the obfuscator's StringTable):
+// kept out of the build; only ImagingDeviceConfig below is compiled.
+#if OBFUSCATED_COPIES
 public static class DeviceEnvironment
 {
 	private static class NativeMethods
@@ -120,6 +123,7 @@ public class ImageType : IImageType
 		}
 	}
 }
+#endif
 [DataContract]
 public abstract class ImagingDeviceConfig : IImagingDeviceConfig
 {

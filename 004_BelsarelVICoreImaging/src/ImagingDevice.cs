@@ -31,6 +31,48 @@ namespace Belsarel.VI.Core.Imaging
         }
 
 
+        /// <summary>
+        /// The base returns Name; devices with a longer Name override this.
+        /// </summary>
+        public virtual string SimplifiedName => Name;
+
+        public virtual string FriendlyName => InnerConfig.FriendlyName;
+
+        // The base supports no control; a device that does overrides the flags.
+        public virtual bool IsSupportedAutoFocus => false;
+        public virtual bool IsSupportedExposureControl => false;
+        public virtual bool IsSupportedExposureAutoControl => false;
+        public virtual bool IsSupportedIrisControl => false;
+        public virtual bool IsSupportedIrisAutoControl => false;
+        public virtual bool IsSupportedGainControl => false;
+        public virtual bool IsSupportedGainAutoControl => false;
+
+        // Values come from the config and are null when the control is not supported.
+        public virtual int? Exposure => IsSupportedExposureControl ? InnerConfig.Exposure : null;
+        public virtual bool? ExposureAuto => IsSupportedExposureAutoControl ? InnerConfig.ExposureAuto : null;
+        public virtual int? Iris => IsSupportedIrisControl ? InnerConfig.Iris : null;
+        public virtual bool? IrisAuto => IsSupportedIrisAutoControl ? InnerConfig.IrisAuto : null;
+        public virtual int? Gain => IsSupportedGainControl ? InnerConfig.Gain : null;
+        public virtual bool? GainAuto => IsSupportedGainAutoControl ? InnerConfig.GainAuto : null;
+
+        /// <summary>
+        /// Replaces the config; it must be of the device's config type.
+        /// </summary>
+        public virtual void UpdateConfig(IImagingDeviceConfig config)
+        {
+            if (config == null)
+                throw new ArgumentNullException("config");
+            if (!(config is T typedConfig))
+                throw new ArgumentException(typeof(T).Name, "config");
+
+            InnerConfig = typedConfig;
+        }
+
+        public virtual void UpdateFriendlyName(string name)
+        {
+            InnerConfig.FriendlyName = name;
+        }
+
         public abstract void StartCapturing();
         public abstract void StopCapturing();
         public abstract IImage Capture();

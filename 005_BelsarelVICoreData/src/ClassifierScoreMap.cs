@@ -74,7 +74,7 @@ namespace Belsarel.VI.Core.Data
         public void CalculateArea(IImage scoreMap)
         {
             // The thresholded image is disposed as soon as its non-zero pixels are counted.
-            using (var binaryImage = scoreMap.CreateThresholdedImage(ScoreThreash))
+            using (var binaryImage = scoreMap.CreateThresholdedImage(ScoreThreash, false))
                 Area = binaryImage.CountNonZero();
         }
 

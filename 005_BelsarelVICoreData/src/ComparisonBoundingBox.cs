@@ -104,6 +104,7 @@ namespace Belsarel.VI.Core.Data
             this.boundingBox = other.BoundingBox.Clone();
             Brightness = other.Brightness?.Clone();
             IsEnabled = other.IsEnabled;
+            Id = other.Id;
         }
 
         /// <summary>

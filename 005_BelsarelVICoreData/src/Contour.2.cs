@@ -536,8 +536,11 @@ namespace Belsarel.VI.Core.Data {
                 LineLength = LineLength?.Clone(),
                 Polygon = Polygon?.Clone(),
                 FarthestDistancePointPair = FarthestDistancePointPair?.Clone(),
+                LineSlope = LineSlope?.Clone(),
                 Count = Count,
                 Ellipse = Ellipse?.Clone(),
+                LineDensity = LineDensity,
+                LineWidth = LineWidth?.Clone(),
                 IsEnabled = IsEnabled,
                 Id = Id
             };

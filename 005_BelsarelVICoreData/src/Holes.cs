@@ -17,11 +17,11 @@ namespace Belsarel.VI.Core.Data
         /// <summary>
         /// 穴の集合を取得する
         /// </summary>
-        public List<IImage> HolesPoints { get; }
+        public List<IContourPoints> HolesPoints { get; }
 
         private bool _Disposed;
 
-        public Holes(List<IImage> holesPoints)
+        public Holes(List<IContourPoints> holesPoints)
         {
             // The list is kept by reference, so later changes to it show in HolesPoints but not in
             // Count.
@@ -39,7 +39,7 @@ namespace Belsarel.VI.Core.Data
                 throw new System.ArgumentNullException(nameof(image));
             }
 
-            foreach (IImage holesPoint in this.HolesPoints)
+            foreach (IContourPoints holesPoint in this.HolesPoints)
             {
                 image.DrawContours(holesPoint, color, thickness, offsetX, offsetY);
             }
@@ -67,7 +67,7 @@ namespace Belsarel.VI.Core.Data
                 if (this.HolesPoints != null)
                 {
                     // Hole images are disposed, but the list itself is not cleared.
-                    foreach (IImage holesPoint in this.HolesPoints)
+                    foreach (IContourPoints holesPoint in this.HolesPoints)
                     {
                         holesPoint?.Dispose();
                     }

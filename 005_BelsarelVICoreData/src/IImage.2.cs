@@ -253,5 +253,6 @@ namespace Belsarel.VI.Core.Data
         /// With no rectangle given, the whole image is checked.
         /// </summary>
         bool IsAllZero(Rectangle? rectangle = null);
+        int CountNonZero();
     }
 }

@@ -192,7 +192,7 @@ namespace Belsarel.VI.Core.Data
         /// 画像の値の平均を返します
         /// </summary>
         /// <returns>画像の値の平均</returns>
-        public abstract int Mean();
+        public abstract int Mean(IImage mask = null);
 
         /// <summary>
         /// メディアンフィルタを適用します
@@ -367,7 +367,12 @@ namespace Belsarel.VI.Core.Data
         /// <param name="x">左上のX座標</param>
         /// <param name="y">左上のY座標</param>
         /// <param name="mask">貼り付け用のマスク画像</param>
-        public abstract void PasteImage(IImage image, int x, int y, IImage mask = null);
+        public abstract void PasteImage(IImage image, int x, int y);
+
+        /// <summary>
+        /// マスク画像の領域に画像を貼り付けます
+        /// </summary>
+        public abstract void PasteImage(IImage image, IImage mask);
 
         /// <summary>
         /// 指定した Blob 領域から切り抜いたイメージを取得します
@@ -658,7 +663,7 @@ namespace Belsarel.VI.Core.Data
         /// </summary>
         /// <param name="threshold">閾値</param>
         /// <param name="inverse">反転処理を行う場合<c>true</c></param>
-        public abstract void Mask(IImage mask, double threshold, bool inverse);
+        public abstract void Mask(IImage mask);
 
         /// <summary>
         /// マスク画像を適用します
@@ -714,12 +719,6 @@ namespace Belsarel.VI.Core.Data
         /// <param name="upperColor">色の上限</param>
         /// <returns>マスク画像</returns>
         public abstract IImage CreateDesignationColorMask(Color lowerColor, Color upperColor);
-
-        /// <summary>
-        /// 指定した Contour 領域を囲む最小のバウンディングボックスを取得します
-        /// </summary>
-        /// <returns>ROI 情報</returns>
-        public abstract IBoundingBox CalculateBoundingRect();
 
         /// <summary>
         /// タイル画像を作成します
@@ -806,7 +805,10 @@ namespace Belsarel.VI.Core.Data
         /// </summary>
         /// <param name="binaryTrapezoid">二値化された台形画像</param>
         /// <returns>台形補正除去した画像（黒背景）</returns>
-        public abstract IImage CorrectTrapezoid(IImage binaryTrapezoid);
+        public abstract IImage CreateCorrectTrapezoid(IImage binaryTrapezoid);
+        public abstract void CorrectTrapezoid(IImage binaryTrapezoid);
+        public abstract IImage CreateCorrectTrapezoid(List<PointD> points);
+        public abstract void CorrectTrapezoid(List<PointD> points);
 
         /// <summary>
         /// オフセット回転を計算します
@@ -871,120 +873,14 @@ namespace Belsarel.VI.Core.Data
         /// <param name="mask">二値化されたマスク画像</param>
         /// <param name="useTree">階層情報</param>
         /// <returns>Contour のリスト</returns>
-        public abstract IList<IContour> CreateContours(IImage mask, bool useTree);
-
-        /// <summary>
-        /// Contour 画像の面積を取得します
-        /// </summary>
-        /// <returns>Contour 画像の面積</returns>
-        public abstract double ContourArea();
-
-        /// <summary>
-        /// Contour 画像の重心を取得します
-        /// </summary>
-        /// <returns>Contour 画像の重心</returns>
-        public abstract PointD Moments();
-
-        /// <summary>
-        /// Contour 画像の周囲長を取得します
-        /// </summary>
-        /// <returns>Contour 画像の周囲長</returns>
-        public abstract double ArcLength(bool closed);
-
-        /// <summary>
-        /// Contour 画像の回転最小外接矩形を取得します
-        /// </summary>
-        /// <returns>Contour 画像の回転最小外接矩形</returns>
-        public abstract IBoundingBox MinAreaRect();
-
-        /// <summary>
-        /// 真円度と真四角度の算出
-        /// </summary>
-        /// <returns>真円度と真四角度</returns>
-        public abstract Roundness CalculateRoundness();
-
-        /// <summary>
-        /// 内接円を求める
-        /// </summary>
-        /// <param name="startPoint">初期座標</param>
-        /// <returns>内接円情報</returns>
-        public abstract Circle CalculateInscribedCircle(PointD startPoint);
-
-        /// <summary>
-        /// 外接円を求める
-        /// </summary>
-        /// <returns>外接円情報</returns>
-        public abstract Circle CalculateCircumscribedCircle();
-
-        /// <summary>
-        /// 最小二乗法による直線近似を求める
-        /// </summary>
-        /// <returns>最小二乗法の直線近似情報</returns>
-        public abstract Line2D FitLine2D();
-
-        /// <summary>
-        /// 直線度を求める
-        /// </summary>
-        /// <param name="allowableDistance">許容距離</param>
-        /// <returns>直線度</returns>
-        public abstract Linearity CalculateLinearity(double allowableDistance);
-
-        /// <summary>
-        /// 凸包が囲む頂点を求める
-        /// </summary>
-        /// <returns>凸包が囲む頂点</returns>
-        public abstract IImage ConvexHull();
-
-        /// <summary>
-        /// 直線の法線と重心が交わるポイントを算出します
-        /// </summary>
-        /// <returns>直線の法線と重心が交わるポイント</returns>
-        public abstract PointD CalculateNormalCrossPoint();
-
-        /// <summary>
-        /// 長さの上下限範囲を指定する
-        /// </summary>
-        /// <param name="minLength">最小長さ範囲</param>
-        /// <param name="maxLength">最大長さ範囲</param>
-        public abstract void CheckLineLength(double minLength, double maxLength);
-
-        /// <summary>
-        /// 凸包を求める
-        /// </summary>
-        /// <returns>凸包</returns>
-        public abstract ConvexHull CalculateConvexHull();
-
-        /// <summary>
-        /// 直線の長さを求める
-        /// </summary>
-        /// <returns>直線の長さ</returns>
-        public abstract LineLength CalcLineLength();
-
-        /// <summary>
-        /// 近似多角形を求める
-        /// </summary>
-        /// <param name="lineCount">近似する直線数</param>
-        /// <returns>近似多角形情報</returns>
-        public abstract Polygon CalcPolygonApproximation(int lineCount);
-
-        /// <summary>
-        /// 輪郭の直線の最も遠い点の2点を求める
-        /// </summary>
-        /// <returns>輪郭の直線の最も遠い点の2点</returns>
-        public abstract PointPair CalcFarthestDistancePointPair();
-
-        /// <summary>
-        /// 直線の傾きを求める
-        /// </summary>
-        /// <returns>直線の傾き</returns>
-        public abstract LineSlope CalcLineSlope();
+        public abstract IList<IContour> CreateContours(bool useTree);
 
         /// <summary>
         /// Create a rotated image using the specified bounding box.
         /// </summary>
         /// <param name="boundingBox">Bounding box</param>
         /// <returns>Rotated Image</returns>
-        public abstract IImage CreateRotatedImage(IBoundingBox boundingBox);
+        public abstract IImage CreateRotatedImage(IBoundingBox boundingBox, bool angleInverse = false);
 
         /// <summary>
         /// Draw line segment between two points
@@ -1011,7 +907,7 @@ namespace Belsarel.VI.Core.Data
         /// <param name="thickness">thickness</param>
         /// <param name="offsetX">オフセットX（シフトの意図で使用）</param>
         /// <param name="offsetY">オフセットY（シフトの意図で使用）</param>
-        public abstract void DrawContours(IImage contour, Color color, int thickness, int offsetX = 0, int offsetY = 0);
+        public abstract void DrawContours(IContourPoints contour, Color color, int thickness, int offsetX = 0, int offsetY = 0);
 
         /// <summary>
         /// ヒストグラム画像を生成します
@@ -1056,60 +952,20 @@ namespace Belsarel.VI.Core.Data
         /// <param name="col">X 座標</param>
         /// <param name="thickness">幅</param>
         /// <param name="color">色</param>
-        public abstract void DrawVerticalLine(int col, int thickness, Color color);
-
-        /// <summary>
-        /// 複数の色情報を用いて線を描きます
-        /// </summary>
-        /// <param name="startPoint">始点</param>
-        /// <param name="endPoint">終点</param>
-        /// <param name="colors">色情報</param>
-        /// <param name="thickness">線の太さ</param>
-        /// <param name="repetition">色情報の反復回数</param>
-        public abstract void DrawMultiColorLine(Point startPoint, Point endPoint, List<Color> colors, int thickness, int repetition = 1);
-
-        /// <summary>
-        /// 複数の色情報を用いて矩形を描きます
-        /// </summary>
-        /// <param name="x">X 座標</param>
-        /// <param name="y">Y 座標</param>
-        /// <param name="width">矩形幅</param>
-        /// <param name="height">矩形高</param>
-        /// <param name="colors">色情報</param>
-        /// <param name="thickness">矩形の太さ</param>
-        /// <param name="repetition">繰り返す回数</param>
-        public abstract void DrawMultiColorRect(int x, int y, int width, int height, List<Color> colors, int thickness, int repetition = 1);
-
-        /// <summary>
-        /// 複数の色情報を用いて矩形を描きます
-        /// </summary>
-        /// <param name="rectangle">矩形</param>
-        /// <param name="colors">色情報</param>
-        /// <param name="thickness">矩形の太さ</param>
-        /// <param name="repetition">繰り返す回数</param>
-        public abstract void DrawMultiColorRect(Rectangle rectangle, List<Color> colors, int thickness, int repetition = 1);
+        public abstract void DrawVerticalLine(int col, int thickness, Color color, double rate = 1);
 
         /// <summary>
         /// 指定した拡張子の Byte を返します
         /// </summary>
         /// <param name="ext">拡張子</param>
         /// <returns>Byte データ</returns>
-        public abstract byte[] ToBytes(string ext = ".png");
-
-        /// <summary>
-        /// 指定したオフセット分だけシフトした座標リストを取得します
-        /// </summary>
-        /// <param name="offsetX">オフセットX</param>
-        /// <param name="offsetY">オフセットY</param>
-        /// <param name="steps">輝度ステップ（輝度値がこの値を減算した値 +1 個数の座標が取得できる）</param>
-        /// <returns>指定したオフセット分だけシフトした座標リスト</returns>
-        public abstract List<PointD> ToPoints(int offsetX = 0, int offsetY = 0, int steps = 1);
+        public abstract byte[] ToBytes(string ext = ".png", int? imageQuality = null);
 
         /// <summary>
         /// 指定したパスに画像を保存します。
         /// </summary>
         /// <param name="filePath">パス</param>
-        public abstract void SaveImage(string filePath);
+        public abstract void SaveImage(string filePath, int? imageQuality = null);
 
         /// <summary>
         /// 使用済みメモリの解放を行います。
@@ -1155,13 +1011,46 @@ namespace Belsarel.VI.Core.Data
         /// 取得値の最大値を取得します
         /// </summary>
         /// <returns>取得値の最大値</returns>
-        public abstract double Max();
+        public abstract double Max(IImage mask = null);
 
         /// <summary>
         /// 取得値の最小値を取得します
         /// </summary>
         /// <returns>取得値の最小値</returns>
-        public abstract double Min();
+        public abstract double Min(IImage mask = null);
 
+
+        /// <summary>
+        /// 画像の識別子を取得します
+        /// </summary>
+        public Guid Id { get; } = Guid.NewGuid();
+
+        /// <summary>
+        /// 画像データを保持しているか否かを取得します
+        /// </summary>
+        public abstract bool IsValid { get; }
+
+        public abstract IImage FastCrop(IBoundingBox boundingBox);
+        public abstract void Morphology(MorphologyType morphologyType, int kernelSizeX, int kernelSizeY, KernelShape kernelShape = KernelShape.Rect, bool autoKernelSizeAdjustment = true);
+        public abstract IImage GetBlobsImage(IEnumerable<IBlob> blobs);
+        public abstract void ConvertChannelEx(int channels);
+        public abstract IImage CreateWarpPolarImage(Size size, PointD centerPoint, double radius, bool isInside);
+        public abstract void WarpPolarImage(Size size, PointD centerPoint, double radius, bool isInside);
+        public abstract IImage CreateMatchTemplateImage(IImage templateImage);
+        public abstract IImage CreateDistanceTransform();
+        public abstract void DrawPolyLines(List<List<Point>> pointsList, bool isClosed, Color color, int thickness);
+        public abstract void DrawEllipse(Ellipse ellipse, Color color, int thickness);
+        public abstract void CopyMakeBorder(int top, int bottom, int left, int right, BorderType borderType, Color? color = null);
+        public abstract IFeatureDescriptor CreateAKAZEFeatureDescriptor(IBoundingBox boundingBox = null, IImage maskImage = null, AKAZEDescriptorType descriptorType = AKAZEDescriptorType.MLDB, int descriptorSize = 0, int descriptorChannels = 3, float threshold = 0.001f, int nOctaves = 4, int nOctaveLayers = 4, KAZEDiffusivityType diffusivity = KAZEDiffusivityType.DiffPmG2);
+        public abstract IFeatureDescriptor CreateORBFeatureDescriptor(IBoundingBox boundingBox = null, IImage maskImage = null, int nFeatures = 500, float scaleFactor = 1.2f, int nLevels = 8, int edgeThreshold = 31, int firstLevel = 0, int wtaK = 2, ORBScoreType scoreType = ORBScoreType.Harris, int patchSize = 31, int fastThreshold = 20);
+        public abstract IFeatureDescriptor CreateSIFTFeatureDescriptor(IBoundingBox boundingBox = null, IImage maskImage = null, int nFeatures = 0, int nOctaveLayers = 3, double contrastThreshold = 0.04, double edgeThreshold = 10, double sigma = 1.6);
+        public abstract IImage CreateLUTImage(byte[] table);
+        public abstract void LUT(byte[] table);
+        public abstract byte[] ToDataBytes();
+        public abstract void To8BitImage();
+        public abstract double Variance(IImage mask = null);
+        public abstract double Median(IImage mask = null);
+        public abstract bool IsAllZero(Rectangle? rectangle = null);
+        public abstract int CountNonZero();
     }
 }

@@ -8,6 +8,10 @@ namespace Belsarel.VI.Core.Data
         DiffPmG1,
         DiffPmG2,
         DiffWeickert,
-        DiffCharbonnier
+        DiffCharbonnier,
+        PM_G1 = DiffPmG1,
+        PM_G2 = DiffPmG2,
+        Weickert = DiffWeickert,
+        Charbonnier = DiffCharbonnier,
     }
 }

@@ -5,5 +5,6 @@ namespace Belsarel.VI.Core.Data
         Rect,
         Ellipse,
         Cross,
+        Elliptic = Ellipse,
     }
 }

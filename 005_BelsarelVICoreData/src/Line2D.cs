@@ -12,10 +12,10 @@ namespace Belsarel.VI.Core.Data
     {
         // 直線の方向ベクトル
         [DataMember(Name = "vx")]
-        public double Vx { get; }
+        public double Vx { get; private set; }
 
         [DataMember(Name = "vy")]
-        public double Vy { get; }
+        public double Vy { get; private set; }
 
         /// <summary>
         /// 始点 x 座標

@@ -5,5 +5,8 @@ namespace Belsarel.VI.Core.Data
         Linear,
         Lanczos4,
         Nearest,
+        NearestNeighbor = Nearest,
+        Lanczos = Lanczos4,
+        Normal = Linear,
     }
 }

@@ -8,6 +8,10 @@ namespace Belsarel.VI.Core.Data
         MZC,
         LSC,
         MIC,
-        MCC
+        MCC,
+        OuterCircumscribedCircleCenter = MZC,
+        LeastSquaresCircleCenter = LSC,
+        MaximumInscribedCircle = MIC,
+        MinimumCircumscribedCircle = MCC,
     }
 }
