@@ -65,7 +65,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             // The layout is N rows by 1 column of two-channel ints. Every reader below depends on
             // it, indexing rows with At<Vec2i>(i).
-            contourPoints = new Mat(points.Count, 1, MatType.CV_32SC2, pointsMetrix);
+            contourPoints = Mat.FromPixelData(points.Count, 1, MatType.CV_32SC2, pointsMetrix);
         }
 
         #endregion

@@ -7,6 +7,9 @@ namespace Belsarel.VI.Core.Data.OpenCv
 {
     public partial class OpenCvImage : Image
     {
+        // YuyvToBgr, Yv12ToBgr, Nv12ToBgr, BayerRgToRgb, ToScalar and GetMatType repeat
+        // OpenCvImage.6.2.cs member for member, so this region stays out of the build.
+#if REPEATS_OPENCVIMAGE_6_2
         #region Static Methods
 
         public static OpenCvImage YuyvToBgr(int width, int height, byte[] src)
@@ -111,6 +114,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
         }
         
         #endregion
+#endif
         
         #region Constructors/Destructors
 

@@ -352,7 +352,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                     -k / 9.0f, -k / 9.0f, -k / 9.0f
                 };
 
-                var kernel2D = new Mat(3, 3, MatType.CV_32FC1, pixels);
+                var kernel2D = Mat.FromPixelData(3, 3, MatType.CV_32FC1, pixels);
 
                 prevMat = mat;
                 // Output keeps the input depth, so for 8-bit images results are clamped to 0 to
@@ -424,8 +424,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
                     1,  1,  1
                 };
 
-                var kernel2DX = new Mat(3, 3, MatType.CV_32FC1, pixelsX);
-                var kernel2DY = new Mat(3, 3, MatType.CV_32FC1, pixelsY);
+                var kernel2DX = Mat.FromPixelData(3, 3, MatType.CV_32FC1, pixelsX);
+                var kernel2DY = Mat.FromPixelData(3, 3, MatType.CV_32FC1, pixelsY);
 
                 var type = mat.Type();
 
@@ -605,7 +605,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                         {
                             Area = 0,
                             Rect = new Rectangle(0, 0
-                            , firstBlob.Left - 1, firstBlob.Height),
+                            , 0, firstBlob.Height),
                             Threshold = 0.5
                         };
 
@@ -769,15 +769,14 @@ namespace Belsarel.VI.Core.Data.OpenCv
                         {
                             if (b.Left != 0)
                             {
-                                // Gap columns run from just after the previous blob's Right up to
-                                // the current blob's Left; this relies on Right being the last
-                                // column inside the blob.
-                                for (int i = preBlob.Right + 1; i < b.Left; i++)
+                                // Gap columns run from the previous blob's Right up to the current
+                                // blob's Left; Right is the first column after the blob.
+                                for (int i = preBlob.Right; i < b.Left; i++)
                                 {
                                     tmp.Add(0);
                                 }
                             }
-                            for (int i = b.Left; i <= b.Right; i++)
+                            for (int i = b.Left; i < b.Right; i++)
                             {
                                 tmp.Add(1);
                             }

@@ -62,7 +62,10 @@ namespace Belsarel.VI.Core.Data.OpenCv
                         // so the mask pixels keep lining up with the image pixels during GrabCut
                         // and the blob filtering.
                         original.Resize(resizedWidth, resizedHeight);
-                        originalMask.Resize(original.Width, original.Height);
+                        // The caller's mask is left as it is; a resized copy is used instead.
+                        originalMask = (OpenCvImage)originalMask.CreateResizedImage(original.Width, original.Height);
+                        originalMaskTemp?.Dispose();
+                        originalMaskTemp = originalMask;
                         resizedHardMask?.Resize(original.Width, original.Height);
                         resized = true;
                     }
@@ -489,10 +492,10 @@ namespace Belsarel.VI.Core.Data.OpenCv
         private static Mat RotateMatrix90(Mat src, bool isRight)
         {
             var dst = new Mat();
-            // The pivot is the centre of a square whose side is the longer dimension. The output
-            // size has the rows and columns swapped.
-            var max = Math.Max(src.Cols, src.Rows);
-            using (var map = Cv2.GetRotationMatrix2D(new DrawingPointF(max * 0.5f, max * 0.5f), 90, 1))
+            // The pivot lies on the diagonal at half the last column index, so column 0 lands on
+            // the last row and row 0 on column 0. The output size has the rows and columns swapped.
+            var pivot = (src.Cols - 1) * 0.5f;
+            using (var map = Cv2.GetRotationMatrix2D(new DrawingPointF(pivot, pivot), 90, 1))
             {
                 // A positive 90 in GetRotationMatrix2D rotates counter-clockwise.
                 Cv2.WarpAffine(src, dst, map, new OpenCvSharp.Size(src.Rows, src.Cols));
@@ -501,7 +504,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             {
                 // Flipping both axes turns the image by 180 degrees. This turns the left rotation
                 // into a right rotation.
-                Cv2.Flip(dst, dst, FlipMode.XY);
+                Cv2.Flip(dst, dst, OpenCvSharp.FlipMode.XY);
             }
             return dst;
         }
@@ -538,7 +541,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             Mat tmp = null;
             try
             {
-                tmp = new Mat(new OpenCvSharp.Size(width, height), MatType.CV_8UC1, value);
+                tmp = new Mat(new OpenCvSharp.Size(width, height), MatType.CV_8UC1, new Scalar(value));
                 var result = new OpenCvImage(tmp);
                 // Ownership has passed to the new image, so tmp is cleared to keep the finally
                 // block from disposing it.

@@ -194,7 +194,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
 
                         }
                     }
-                    else if (blobs.Count > 1)
+                    else if (blobs.Count >= 1)
                     {
                         int area = onlyMaxArea.Value ? blobs.Max(a => a.Area) : blobs.Min(a => a.Area);
                         // If several blobs share the extreme area, the one with the lowest label
@@ -379,7 +379,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
 
             // Wraps the label buffer as a 32-bit single-channel Mat with the same rows and
             // columns, so it can be sliced by blob rectangles.
-            return new OpenCvSharp.Mat(rows, cols, MatType.CV_32SC1, connected.Labels.GetBuffer());
+            return OpenCvSharp.Mat.FromPixelData(rows, cols, MatType.CV_32SC1, connected.Labels.GetBuffer());
         }
 
         public override void ThresholdBlob(double threshold, int settingValue, int minArea = 0)
@@ -448,7 +448,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                                 using (OpenCvSharp.Mat roi = new OpenCvSharp.Mat(curBlob.Height, curBlob.Width, MatType.CV_32SC1, Scalar.All(curBlob.Label)))
                                 {
                                     Mat onlyContainCurLabelMat = new Mat();
-                                    Cv2.Compare(labels[curBlob.Rect], roi, onlyContainCurLabelMat, OpenCvSharp.CmpType.EQ);
+                                    Cv2.Compare(labels[curBlob.Rect], roi, onlyContainCurLabelMat, OpenCvSharp.CmpTypes.EQ);
 
                                     using (OpenCvImage onlyContainCurLabelImg = new OpenCvImage(onlyContainCurLabelMat))
                                     {
@@ -665,8 +665,11 @@ namespace Belsarel.VI.Core.Data.OpenCv
         {
             OpenCvImage img = (OpenCvImage)right;
             OpenCvImage maskImg = (OpenCvImage)mask;
-            // A null mask applies the AND to every pixel.
-            OpenCvSharp.Cv2.BitwiseAnd(mat, img.mat, mat, maskImg?.mat);
+            // A null mask applies the AND to every pixel; with a mask, pixels outside it become 0.
+            var result = new OpenCvSharp.Mat(mat.Size(), mat.Type(), OpenCvSharp.Scalar.All(0));
+            OpenCvSharp.Cv2.BitwiseAnd(mat, img.mat, result, maskImg?.mat);
+            mat.Dispose();
+            mat = result;
         }
 
         public override void BitwiseOR(IImage right)

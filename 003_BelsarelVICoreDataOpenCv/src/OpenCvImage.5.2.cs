@@ -578,11 +578,12 @@ namespace Belsarel.VI.Core.Data.OpenCv
 			Mat mat;
 			if (ChannelNum != 1)
 			{
-				// The converted gray Mat is taken before the using block disposes its wrapper
-				// image, and it is used afterwards.
+				// The converted gray Mat is taken out of its wrapper image, so disposing the wrapper
+				// leaves it usable afterwards.
 				using (OpenCvImage image = (OpenCvImage)CreateGrayscaledImage())
 				{
 					mat = image.mat;
+					image.mat = null;
 				}
 			}
 			else

@@ -159,9 +159,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             catch (Exception ex)
             {
-                // This logs under the name of CreateVerticalProjectionHistogram rather than this
-                // method's name.
-                LogManager.Logger.Error(nameof(this.CreateVerticalProjectionHistogram), ex);
+                LogManager.Logger.Error(nameof(this.CreateHueHistogramImage), ex);
                 // The new Mat is disposed here only on failure. On success, ownership passes to
                 // the returned OpenCvImage.
                 mat?.Dispose();
@@ -1066,9 +1064,9 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 // mask still count toward this total.
                 var half = (this.Width * this.Height) >> 1;
                 using var histogram = new GrayscaleHistogram(this, mask);
-                // If the histogram has no OpenCvImage for all colours, the result is 0 rather than
-                // an exception.
-                if (!(histogram.HistogramDictionary[Histogram.HistogramColorType.AllOfColor] is OpenCvImage histMat))
+                // If the histogram has no OpenCvImage for the grayscale entry, the result is 0 rather
+                // than an exception.
+                if (!(histogram.HistogramDictionary[HistogramColorType.Grayscale] is OpenCvImage histMat))
                 {
                     return 0;
                 }
@@ -1108,8 +1106,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
         {
             if (rectangle == null)
             {
-                // Exact equality to 0.0 is used, and only the first channel of the sum is checked.
-                return this.mat.Sum() == 0.0;
+                // Exact equality to 0.0 is used on every channel of the sum.
+                return this.mat.Sum() == (Scalar)0.0;
             }
 
             var rect = rectangle.Value;
@@ -1128,7 +1126,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             var width = right - x;
             var height = bottom - y;
 
-            return this.mat[new Rect(x, y, width, height)].Sum() == 0.0;
+            return this.mat[new Rect(x, y, width, height)].Sum() == (Scalar)0.0;
         }
 
         /// <summary>
@@ -1143,7 +1141,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             Mat dst = new Mat(height, width, MatType.CV_8UC3);
             try
             {
-                using Mat temp = new Mat(height, width, MatType.CV_8UC2, src);
+                using Mat temp = Mat.FromPixelData(height, width, MatType.CV_8UC2, src);
                 Cv2.CvtColor(temp, dst, ColorConversionCodes.YUV2BGR_YUY2);
                 OpenCvImage result = new OpenCvImage(dst);
                 // Clearing dst hands ownership to result, so the finally block disposes it only
@@ -1169,7 +1167,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             Mat dst = new Mat(height, width, MatType.CV_8UC3);
             try
             {
-                using Mat temp = new Mat((height * 3) >> 1, width, MatType.CV_8UC1, src);
+                using Mat temp = Mat.FromPixelData((height * 3) >> 1, width, MatType.CV_8UC1, src);
                 Cv2.CvtColor(temp, dst, ColorConversionCodes.YUV2BGR_YV12);
                 OpenCvImage result = new OpenCvImage(dst);
                 dst = null;
@@ -1193,7 +1191,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             Mat dst = new Mat(height, width, MatType.CV_8UC3);
             try
             {
-                using Mat temp = new Mat((height * 3) >> 1, width, MatType.CV_8UC1, src);
+                using Mat temp = Mat.FromPixelData((height * 3) >> 1, width, MatType.CV_8UC1, src);
                 Cv2.CvtColor(temp, dst, ColorConversionCodes.YUV2BGR_NV12);
                 OpenCvImage result = new OpenCvImage(dst);
                 dst = null;
@@ -1217,7 +1215,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             Mat dst = new Mat(height, width, MatType.CV_8UC3);
             try
             {
-                using Mat temp = new Mat(height, width, MatType.CV_8UC1, src);
+                using Mat temp = Mat.FromPixelData(height, width, MatType.CV_8UC1, src);
                 Cv2.CvtColor(temp, dst, ColorConversionCodes.BayerRG2RGB);
                 OpenCvImage result = new OpenCvImage(dst);
                 dst = null;

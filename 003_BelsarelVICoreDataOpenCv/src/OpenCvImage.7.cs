@@ -35,12 +35,12 @@ namespace Belsarel.VI.Core.Data.OpenCv
 
         public OpenCvImage(int h, int w, int c, byte[] bitmapBytes)
         {
-            this.mat = new OpenCvSharp.Mat(h, w, MatTypeFromChannels(c), bitmapBytes);
+            this.mat = OpenCvSharp.Mat.FromPixelData(h, w, MatTypeFromChannels(c), bitmapBytes);
         }
 
         public OpenCvImage(int h, int w, int channels, int depth, byte[] bitmapBytes)
         {
-            this.mat = new OpenCvSharp.Mat(h, w, MatTypeFromChannelsAndDepth(channels, depth), bitmapBytes);
+            this.mat = OpenCvSharp.Mat.FromPixelData(h, w, MatTypeFromChannelsAndDepth(channels, depth), bitmapBytes);
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             // The pixels are copied into a managed array, so the Mat does not keep a reference to
             // the caller's unmanaged memory.
             System.Runtime.InteropServices.Marshal.Copy(unmanagedData, managedData, 0, managedData.Length);
-            this.mat = new OpenCvSharp.Mat(height, width, GetMatType(channelNum, channelDepth),
+            this.mat = OpenCvSharp.Mat.FromPixelData(height, width, GetMatType(channelNum, channelDepth),
                 managedData);
         }
 
@@ -450,7 +450,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 case 1:
                     // On a single-channel image the colour becomes one intensity, the largest of
                     // its A, R, G and B components.
-                    this.mat.Rectangle(new OpenCvSharp.Rect(nX, nY, nWidth, nHeigth), Math.Max(color.A, Math.Max(color.R, Math.Max(color.B, color.G))), thickness);
+                    this.mat.Rectangle(new OpenCvSharp.Rect(nX, nY, nWidth, nHeigth), new OpenCvSharp.Scalar(Math.Max(color.A, Math.Max(color.R, Math.Max(color.B, color.G)))), thickness);
                     break;
                 case 3:
                     // OpenCV stores colour images as BGR, so the red and blue components are
@@ -526,7 +526,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                     s = s + 1;
                 }
 
-                var resultImg = this.CreateMergeImage(grayMeanImages);
+                var resultImg = CreateMergeImage(grayMeanImages);
 
                 return resultImg;
             }
@@ -780,6 +780,6 @@ namespace Belsarel.VI.Core.Data.OpenCv
 
         private OpenCvSharp.Mat mat;
 
-        private bool isReady = false;
+        private bool disposed = false;
     }
 }

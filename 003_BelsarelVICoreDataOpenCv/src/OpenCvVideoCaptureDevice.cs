@@ -28,7 +28,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
         
         #region Constructors/Destructors
 
-        public OpenCvVideoCaptureDevice(int deviceIndex = 0, OpenCvCaptureType captureType = OpenCvCaptureType.ANY)
+        public OpenCvVideoCaptureDevice(int deviceIndex = 0, VideoCaptureAPIs captureType = VideoCaptureAPIs.ANY)
         {
             videoCapture = new VideoCapture();
             bool connection = videoCapture.Open(deviceIndex, captureType);

@@ -46,10 +46,6 @@ namespace Belsarel.VI.Core.Data
         Hue,
         Saturation,
         Value,
-        /// <summary>
-        /// 全色（グレースケール画像では Grayscale と同じ）
-        /// </summary>
-        AllOfColor = Grayscale,
     }
 
     /// <summary>
