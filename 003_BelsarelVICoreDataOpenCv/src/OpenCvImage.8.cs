@@ -253,13 +253,13 @@ namespace Belsarel.VI.Core.Data.OpenCv
                     if (points.Rows == 0)
                         return this.Clone();
                     var rect = points.MinAreaRect();
-                    // OpenCV's angle turns the box's width side; the box is horizontal after turning
-                    // it back by that angle, and a quarter turn more when the long side is not the
-                    // wanted one.
-                    double angle = rect.Angle;
+                    // OpenCV's angle turns the box's width side clockwise; the box is horizontal
+                    // after turning it back by that angle, and a quarter turn more when the long
+                    // side is not the wanted one.
+                    double angle = -rect.Angle;
                     var isWide = rect.Size.Width >= rect.Size.Height;
                     if (isWide != landscape)
-                        angle -= 90;
+                        angle += 90;
                     return this.Rotated(rect.Center, angle);
                 }
             }
@@ -502,7 +502,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 result = new Mat();
                 if (isInside)
                 {
-                    Cv2.WarpPolar(this.mat, result, new Size(size.Width, size.Height), center, radius, InterpolationFlags.Linear, WarpPolarMode.Linear);
+                    Cv2.WarpPolar(this.mat, result, new Size(size.Width, size.Height), center, radius, InterpolationFlags.Linear | InterpolationFlags.WarpFillOutliers, WarpPolarMode.Linear);
                     return new OpenCvImage(result);
                 }
 
@@ -514,7 +514,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 var fullWidth = (int)Math.Ceiling(size.Width * maxRadius / (maxRadius - radius));
                 using (var full = new Mat())
                 {
-                    Cv2.WarpPolar(this.mat, full, new Size(fullWidth, size.Height), center, maxRadius, InterpolationFlags.Linear, WarpPolarMode.Linear);
+                    Cv2.WarpPolar(this.mat, full, new Size(fullWidth, size.Height), center, maxRadius, InterpolationFlags.Linear | InterpolationFlags.WarpFillOutliers, WarpPolarMode.Linear);
                     full[new Rect(fullWidth - size.Width, 0, size.Width, size.Height)].CopyTo(result);
                 }
                 return new OpenCvImage(result);

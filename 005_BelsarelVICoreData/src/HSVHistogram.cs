@@ -11,11 +11,11 @@ namespace Belsarel.VI.Core.Data
         private const float Max = 256.0f;
 
         /// <summary>
-        /// Channel 0 is read as Value, 1 as Saturation and 2 as Hue. The input image must have its
-        /// channels in that order.
+        /// Channel 0 is read as Hue, 1 as Saturation and 2 as Value, the order CreateHSVImage
+        /// (BGR2HSV) gives.
         /// </summary>
-        private const int Channel_Value = 0;
-        private const int Channel_Hue = 2;
+        private const int Channel_Value = 2;
+        private const int Channel_Hue = 0;
         private const int Channel_Saturation = 1;
 
         public HSVHistogram(IImage image, IImage maskImage = null)
