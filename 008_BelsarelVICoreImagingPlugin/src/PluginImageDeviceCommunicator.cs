@@ -140,8 +140,8 @@ namespace Belsarel.VI.Core.Imaging.Plugin
             // null. The loop then neither waits nor releases on it.
             try
             {
-                _serverSemaphore = Semaphore.OpenExisting(communicationName + @"_Request");
-                _clientSemaphore = Semaphore.OpenExisting(communicationName + @"_Response");
+                _serverSemaphore = Semaphore.OpenExisting(communicationName + AreaCamera.PluginAreaCameraManager.RequestSemaphoreName);
+                _clientSemaphore = Semaphore.OpenExisting(communicationName + AreaCamera.PluginAreaCameraManager.ResponseSemaphoreName);
             }
             catch (Exception e)
             {

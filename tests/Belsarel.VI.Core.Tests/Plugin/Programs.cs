@@ -1,0 +1,53 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+
+namespace Belsarel.VI.Core.Tests.Plugin
+{
+    /// <summary>Finds the built programs of this solution and starts helper processes.</summary>
+    static class Programs
+    {
+        static readonly string Root = FindRoot();
+        static readonly string Configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
+
+        static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Belsarel.VI.Core.sln"))) dir = dir.Parent!;
+            return dir.FullName;
+        }
+
+        /// <summary>The built output of a project folder, e.g. Output("011_...", "name").</summary>
+        public static string Output(string projectFolder, string fileName) =>
+            Path.Combine(Root, projectFolder, "bin", Configuration, "net10.0", fileName);
+
+        public static Process StartDotnet(string dll, params string[] args)
+        {
+            var info = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            info.ArgumentList.Add(dll);
+            foreach (var arg in args) info.ArgumentList.Add(arg);
+            var process = Process.Start(info)!;
+            process.OutputDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        public static void Stop(Process process)
+        {
+            if (!process.HasExited) { process.Kill(true); process.WaitForExit(); }
+            process.Dispose();
+        }
+
+        public static string TempFolder()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "belsarel-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        public static string UniqueName(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+    }
+}
