@@ -48,6 +48,26 @@ namespace Belsarel.VI.Core.Tests.Plugin
             return path;
         }
 
+        /// <summary>
+        /// Lays out a program's build output in a new folder (files copied, sub-folders linked) with
+        /// the given settings files written in place of the shipped ones; returns the executable.
+        /// </summary>
+        public static string Copy(string projectFolder, string executable, params (string path, string content)[] settings)
+        {
+            var source = Path.GetDirectoryName(Output(projectFolder, executable))!;
+            var target = TempFolder();
+            foreach (var file in Directory.GetFiles(source))
+                File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
+            foreach (var dir in Directory.GetDirectories(source).Where(d => Path.GetFileName(d) != "Config"))
+                Directory.CreateSymbolicLink(Path.Combine(target, Path.GetFileName(dir)), dir);
+            Directory.CreateDirectory(Path.Combine(target, "Config"));
+            foreach (var (path, content) in settings)
+                File.WriteAllText(Path.Combine(target, path), content);
+            var exe = Path.Combine(target, executable);
+            File.SetUnixFileMode(exe, File.GetUnixFileMode(Output(projectFolder, executable)));
+            return exe;
+        }
+
         public static string UniqueName(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
     }
 }
