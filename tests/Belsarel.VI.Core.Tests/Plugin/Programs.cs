@@ -68,6 +68,14 @@ namespace Belsarel.VI.Core.Tests.Plugin
             return exe;
         }
 
+        /// <summary>Whether a process runs the given executable file.</summary>
+        public static bool IsRunning(string executable) =>
+            Directory.GetDirectories("/proc").Any(dir =>
+            {
+                try { return int.TryParse(Path.GetFileName(dir), out _) && new FileInfo(Path.Combine(dir, "exe")).LinkTarget == executable; }
+                catch (Exception) { return false; }
+            });
+
         public static string UniqueName(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
     }
 }

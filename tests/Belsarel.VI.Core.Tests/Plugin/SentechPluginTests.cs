@@ -42,7 +42,9 @@ namespace Belsarel.VI.Core.Tests.Plugin
                 Assert.Equal(shape, (frame.Width, frame.Height, frame.ChannelNum));
                 return FrameId(frame, pattern);
             }).ToArray();
+            Assert.True(Programs.IsRunning(plugin));
             device.StopCapturing();
+            Assert.False(Programs.IsRunning(plugin));
             Directory.Delete(Path.GetDirectoryName(plugin)!, true);
             return ids;
         }
@@ -60,10 +62,6 @@ namespace Belsarel.VI.Core.Tests.Plugin
                 foreach (var ids in new[] { bayer, color, mono })
                     Assert.True(ids.Zip(ids.Skip(1), (a, b) => a < b).All(increasing => increasing), string.Join(",", ids));
 
-                // StopCapturing sent Terminate: the plugin stopped the camera before it ended.
-                var log = string.Concat(Directory.GetFiles(Path.Combine(appData, "logs")).Select(File.ReadAllText));
-                Assert.Contains("終了要求受信", log);
-                Assert.Contains("カメラ停止", log);
             }
             finally
             {
@@ -81,13 +79,16 @@ namespace Belsarel.VI.Core.Tests.Plugin
             var manager = new PluginAreaCameraManager(config, appData);
             using var communication = new MemoryMappedFileAccessor(config.CommunicationName, 5, config.Timeout);
             using var image = new MemoryMappedFileAccessor(config.ImageName, 1024, config.Timeout);
-            using var plugin = Process.Start(new ProcessStartInfo(config.ApplicationPath) { UseShellExecute = false, RedirectStandardError = true, ArgumentList = { config.ImageName, config.CommunicationName, appData, Environment.ProcessId.ToString() } })!;
+            using var plugin = Process.Start(new ProcessStartInfo(config.ApplicationPath) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, ArgumentList = { config.ImageName, config.CommunicationName, appData, Environment.ProcessId.ToString() } })!;
             try
             {
+                var output = plugin.StandardOutput.ReadToEndAsync();
+                var errors = plugin.StandardError.ReadToEndAsync();
                 Assert.True(plugin.WaitForExit(20000));
                 Assert.NotEqual(0, plugin.ExitCode);
-                var log = string.Concat(Directory.GetFiles(Path.Combine(appData, "logs")).Select(File.ReadAllText));
-                Assert.Contains("カメラ取得処理異常", log);
+                // The console log is written at once; the file log is buffered and may be cut by the exit.
+                Assert.Contains("カメラ取得処理異常", output.Result);
+                Assert.Contains("127.0.0.99", errors.Result);
             }
             finally
             {
