@@ -78,6 +78,13 @@ namespace Midalor
         /// <summary> CXP Fifo Error </summary>
         ACL_INT_CXP_FIFO_ERR = 0x00001000,
         /// <summary> Device Alarm Error </summary>
-        ACL_INT_DEVICE_ALM = 0x10000000
+        ACL_INT_DEVICE_ALM = 0x10000000,
+        /// <summary> Capture End of the last frame of a counted capture (bit 3; this value is assumed) </summary>
+        ACL_INT_GRABEND_LOADSTOP = 0x00000008,
+        /// <summary> Short names of the events above </summary>
+        GRABSTART = ACL_INT_GRABSTART,
+        GRABEND = ACL_INT_GRABEND,
+        TIMEOUT = ACL_INT_TIMEOUT,
+        GRABEND_LOADSTOP = ACL_INT_GRABEND_LOADSTOP,
     }
 }

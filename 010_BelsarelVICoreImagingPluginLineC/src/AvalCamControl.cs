@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using Belsarel.VI.Core.Imaging.Plugin.AreaCamera.OmronSentech.Test.Host.Camera;
 
 
 namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera.Jai.Host.Camera

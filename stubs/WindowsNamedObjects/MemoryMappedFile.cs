@@ -47,7 +47,7 @@ namespace System.IO.MemoryMappedFiles
         public void Dispose()
         {
             if (this.isCreator)
-                File.Delete(this.path);
+                NamedObjectFile.Delete(this.path);
             this.handle.Dispose();
         }
     }

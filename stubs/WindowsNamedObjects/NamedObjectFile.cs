@@ -2,6 +2,7 @@
 // (PlatformNotSupportedException). Compiled into 008 only when not building on Windows.
 // Each named object is a file under /dev/shm (or the temp folder), shared by every process that
 // opens the same name; the creator deletes it when disposed.
+using System.Collections.Concurrent;
 using System.IO;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
@@ -15,8 +16,46 @@ namespace Belsarel.VI.Core.Imaging.Plugin
         internal static string PathOf(string kind, string name) =>
             Path.Combine(Folder, "belsarel-" + kind + "-" + name.Replace('/', '_').Replace('\\', '_'));
 
-        internal static SafeFileHandle Open(string path, FileMode mode) =>
-            File.OpenHandle(path, mode, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete);
+        private const int ReadWrite = 2, Create = 0x40, Exclusive = 0x80;
+        private const int NoSuchFile = 2, FileExists = 17;
+        private static readonly ConcurrentDictionary<string, bool> Created = new ConcurrentDictionary<string, bool>();
+
+        static NamedObjectFile()
+        {
+            // As on Windows, a process's objects go when it ends, also when it was not disposed.
+            System.AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            {
+                foreach (var path in Created.Keys) File.Delete(path);
+            };
+        }
+
+        /// <summary>
+        /// Opens (FileMode.Open) or creates (FileMode.CreateNew) the file with open(2), bypassing the
+        /// runtime's own advisory locks, so the only lock on it is the one Lock takes.
+        /// </summary>
+        internal static SafeFileHandle Open(string path, FileMode mode)
+        {
+            var fd = open(path, mode == FileMode.CreateNew ? ReadWrite | Create | Exclusive : ReadWrite, 0x1B6 /* 0666 */);
+            if (fd < 0)
+            {
+                var errno = Marshal.GetLastWin32Error();
+                if (errno == NoSuchFile) throw new FileNotFoundException("No such named object", path);
+                if (errno == FileExists) throw new IOException("The named object exists: " + path);
+                throw new IOException("open failed: " + errno);
+            }
+            if (mode == FileMode.CreateNew) Created[path] = true;
+            return new SafeFileHandle((System.IntPtr)fd, true);
+        }
+
+        /// <summary>Removes a file this process created.</summary>
+        internal static void Delete(string path)
+        {
+            Created.TryRemove(path, out _);
+            File.Delete(path);
+        }
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int open(string path, int flags, int mode);
 
         [DllImport("libc", SetLastError = true)]
         private static extern int flock(int fd, int operation);

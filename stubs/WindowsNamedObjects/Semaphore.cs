@@ -31,7 +31,7 @@ namespace System.Threading
                 using (NamedObjectFile.Lock(this.handle))
                     this.Store(initialCount, maximumCount);
             }
-            catch (IOException) when (File.Exists(this.path))
+            catch (IOException e) when (!(e is FileNotFoundException))
             {
                 this.handle = NamedObjectFile.Open(this.path, FileMode.Open);
             }
@@ -112,7 +112,7 @@ namespace System.Threading
         public void Dispose()
         {
             if (this.isCreator)
-                File.Delete(this.path);
+                NamedObjectFile.Delete(this.path);
             this.handle.Dispose();
         }
     }

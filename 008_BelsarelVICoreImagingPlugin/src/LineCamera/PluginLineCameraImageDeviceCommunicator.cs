@@ -106,10 +106,10 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera
                 // The names must match semaphores already created by the host. OpenExisting throws
                 // if one is missing; the error is logged, and any semaphore not yet opened stays
                 // null.
-                _requestIdSemaphore = Semaphore.OpenExisting(name + "Request");
-                _responseIdSemaphore = Semaphore.OpenExisting(name + "Response");
-                _errorCodeSemaphore = Semaphore.OpenExisting(name + "EWC");
-                _imageQueueSemaphore = Semaphore.OpenExisting(name + "IQ");
+                _requestIdSemaphore = Semaphore.OpenExisting(name + PluginLineCameraManager.RequestSemaphoreName);
+                _responseIdSemaphore = Semaphore.OpenExisting(name + PluginLineCameraManager.ResponseSemaphoreName);
+                _errorCodeSemaphore = Semaphore.OpenExisting(name + PluginLineCameraManager.ReadSemaphoreName);
+                _imageQueueSemaphore = Semaphore.OpenExisting(name + PluginLineCameraManager.WriteSemaphoreName);
             }
             catch (Exception e)
             {

@@ -416,6 +416,23 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera
 
                 // 画像取得のリクエストを行います。
                 RequestMethod(RequestId.FinishContinuousCapture);
+
+                // Both sides start the next run at slot 0, so the handshake counts go back to their
+                // start values (nothing to read, three slots free); frames written but not read
+                // would otherwise come first in the next run.
+                while (_readSemaphore.WaitOne(0))
+                {
+                }
+                try
+                {
+                    while (true)
+                    {
+                        _writeSemaphore.Release();
+                    }
+                }
+                catch (SemaphoreFullException)
+                {
+                }
                 LogManager.Logger.Information(@"画像取得の終了のリクエストが完了しました。",
                     null);
                 #endregion
