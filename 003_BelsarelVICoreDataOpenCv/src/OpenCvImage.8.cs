@@ -28,7 +28,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             List<IContour> listOfContour = null;
             try
             {
-                using (var gray = this.ChannelNum == 1 ? this.mat.Clone() : this.mat.CvtColor(ColorConversionCodes.BGR2GRAY))
+                using (var gray = ToGray(this.mat))
                 using (var hierarchy = new Mat())
                 {
                     var mode = useTree ? RetrievalModes.Tree : RetrievalModes.External;
@@ -159,9 +159,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
         {
             try
             {
-                if (this.ChannelNum == 1)
-                    return Cv2.CountNonZero(this.mat);
-                using (var gray = this.mat.CvtColor(ColorConversionCodes.BGR2GRAY))
+                using (var gray = ToGray(this.mat))
                     return Cv2.CountNonZero(gray);
             }
             catch (Exception ex)
@@ -595,11 +593,13 @@ namespace Belsarel.VI.Core.Data.OpenCv
                     labels = labels16.Resize(this.mat.Size(), 0, 0, InterpolationFlags.Nearest);
                     contourMask = new Mat();
                     // Label borders are taken from the full-size labels, so they match LabelsImage.
+                    using (var rightLabels = Translate(labels, -1, 0, InterpolationFlags.Nearest, BorderTypes.Replicate))
+                    using (var downLabels = Translate(labels, 0, -1, InterpolationFlags.Nearest, BorderTypes.Replicate))
                     using (var right = new Mat())
                     using (var down = new Mat())
                     {
-                        Cv2.Compare(labels, Shifted(labels, 1, 0), right, CmpTypes.NE);
-                        Cv2.Compare(labels, Shifted(labels, 0, 1), down, CmpTypes.NE);
+                        Cv2.Compare(labels, rightLabels, right, CmpTypes.NE);
+                        Cv2.Compare(labels, downLabels, down, CmpTypes.NE);
                         Cv2.BitwiseOr(right, down, contourMask);
                     }
                     var result = new OpenCvSuperPixel(new OpenCvImage(labels), new OpenCvImage(contourMask), slic.GetNumberOfSuperpixels());
@@ -716,12 +716,15 @@ namespace Belsarel.VI.Core.Data.OpenCv
             return labels;
         }
 
-        private static Mat Shifted(Mat source, int dx, int dy)
+        /// <summary>
+        /// source を (dx, dy) だけ平行移動した、同じサイズの Mat を作成します。
+        /// </summary>
+        private static Mat Translate(Mat source, int dx, int dy, InterpolationFlags interpolation, BorderTypes border)
         {
-            var shifted = new Mat();
-            using (var translation = Mat.FromPixelData(2, 3, MatType.CV_64FC1, new double[] { 1, 0, -dx, 0, 1, -dy }))
-                Cv2.WarpAffine(source, shifted, translation, source.Size(), InterpolationFlags.Nearest, BorderTypes.Replicate);
-            return shifted;
+            var moved = new Mat();
+            using (var translation = Mat.FromPixelData(2, 3, MatType.CV_64FC1, new double[] { 1, 0, dx, 0, 1, dy }))
+                Cv2.WarpAffine(source, moved, translation, source.Size(), interpolation, border);
+            return moved;
         }
 
         /// <summary>
@@ -735,13 +738,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
             return new OpenCvImage(rotated);
         }
 
-        private OpenCvImage Translated(int dx, int dy)
-        {
-            var moved = new Mat();
-            using (var translation = Mat.FromPixelData(2, 3, MatType.CV_64FC1, new double[] { 1, 0, dx, 0, 1, dy }))
-                Cv2.WarpAffine(this.mat, moved, translation, this.mat.Size(), InterpolationFlags.Linear, BorderTypes.Constant);
-            return new OpenCvImage(moved);
-        }
+        private OpenCvImage Translated(int dx, int dy) =>
+            new OpenCvImage(Translate(this.mat, dx, dy, InterpolationFlags.Linear, BorderTypes.Constant));
 
         /// <summary>
         /// 作成した画像の Mat をこの画像に移します。

@@ -95,6 +95,14 @@ namespace Sentech.StApiDotNET
         ulong FrameID { get; }
     }
 
+    /// <summary>A port of a device or stream: gives its node map.</summary>
+    internal sealed class Port : IStPort
+    {
+        private readonly INodeMap nodeMap;
+        public Port(INodeMap nodeMap) { this.nodeMap = nodeMap; }
+        public INodeMap GetINodeMap() => nodeMap;
+    }
+
     public sealed class CStApiAutoInit : IDisposable
     {
         public void Dispose() { }
@@ -274,13 +282,6 @@ namespace Sentech.StApiDotNET
             CStSystem.Release(camera.Address);
             disposed = true;
         }
-
-        private sealed class Port : IStPort
-        {
-            private readonly INodeMap nodeMap;
-            public Port(INodeMap nodeMap) { this.nodeMap = nodeMap; }
-            public INodeMap GetINodeMap() => nodeMap;
-        }
     }
 
     public sealed class CStDataStream : IDisposable, IStCallbackParamGenTLEventNewBuffer
@@ -297,7 +298,7 @@ namespace Sentech.StApiDotNET
 
         public CStDataStream GetIStDataStream() => this;
 
-        public IStPort GetIStPort() => new PortOf(nodeMap);
+        public IStPort GetIStPort() => new Port(nodeMap);
 
         public IntPtr RegisterCallbackMethod(CallbackEventHandler callback)
         {
@@ -346,13 +347,6 @@ namespace Sentech.StApiDotNET
         }
 
         public void Dispose() => StopAcquisition();
-
-        private sealed class PortOf : IStPort
-        {
-            private readonly INodeMap nodeMap;
-            public PortOf(INodeMap nodeMap) { this.nodeMap = nodeMap; }
-            public INodeMap GetINodeMap() => nodeMap;
-        }
     }
 
     public sealed class CStStreamBuffer : IDisposable, IStStreamBufferInfo

@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Threading;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Imaging.Plugin;
-using Belsarel.VI.Core.Imaging.Plugin.AreaCamera;
 using Belsarel.VI.Core.Imaging.Plugin.LineCamera.Config.CaptureMode;
 using Belsarel.VI.Core.Serialization;
 using Belsarel.VI.Core.Tests.OpenCv;
@@ -97,10 +96,7 @@ namespace Belsarel.VI.Core.Tests.Plugin
         {
             string folder = Programs.TempFolder();
             var config = new PluginImagingDeviceConfig(Programs.UniqueName("orphan")) { ApplicationPath = IProExecutable };
-            // The host side's semaphores and shared memory, as PluginAreaCameraManager makes them.
-            var manager = new PluginAreaCameraManager(config, folder);
-            using var communication = new MemoryMappedFileAccessor(config.CommunicationName, 5, config.Timeout);
-            using var image = new MemoryMappedFileAccessor(config.ImageName, 1024, config.Timeout);
+            using var hostSide = Programs.AreaHostSide(config, folder);
             using var parent = Process.Start(new ProcessStartInfo("sleep", "3") { UseShellExecute = false })!;
             using var plugin = Process.Start(new ProcessStartInfo(IProExecutable) { UseShellExecute = false, ArgumentList = { config.ImageName, config.CommunicationName, folder, parent.Id.ToString() } })!;
             try

@@ -76,6 +76,25 @@ namespace Belsarel.VI.Core.Tests.Plugin
                 catch (Exception) { return false; }
             });
 
+        /// <summary>
+        /// The area-camera host's semaphores and shared memory, as PluginAreaCameraManager makes them,
+        /// for starting a plugin program by hand; disposing releases the shared memory.
+        /// </summary>
+        public static IDisposable AreaHostSide(Belsarel.VI.Core.Imaging.Plugin.PluginImagingDeviceConfig config, string appData)
+        {
+            _ = new Belsarel.VI.Core.Imaging.Plugin.AreaCamera.PluginAreaCameraManager(config, appData);
+            var communication = new Belsarel.VI.Core.Imaging.Plugin.MemoryMappedFileAccessor(config.CommunicationName, 5, config.Timeout);
+            var image = new Belsarel.VI.Core.Imaging.Plugin.MemoryMappedFileAccessor(config.ImageName, 1024, config.Timeout);
+            return new Both(communication, image);
+        }
+
+        sealed class Both : IDisposable
+        {
+            readonly IDisposable first, second;
+            public Both(IDisposable first, IDisposable second) { this.first = first; this.second = second; }
+            public void Dispose() { first.Dispose(); second.Dispose(); }
+        }
+
         public static string UniqueName(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
     }
 }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Belsarel.VI.Core.Data;
 using Belsarel.VI.Core.Imaging.Plugin;
-using Belsarel.VI.Core.Imaging.Plugin.AreaCamera;
 using Belsarel.VI.Core.Tests.OpenCv;
 using Xunit;
 
@@ -76,9 +75,7 @@ namespace Belsarel.VI.Core.Tests.Plugin
             var appData = Programs.TempFolder();
             Environment.SetEnvironmentVariable("SENTECH_SIMULATED_CAMERAS", Cameras);
             var config = new PluginImagingDeviceConfig(Programs.UniqueName("nocam")) { ApplicationPath = Plugin("127.0.0.99") };
-            var manager = new PluginAreaCameraManager(config, appData);
-            using var communication = new MemoryMappedFileAccessor(config.CommunicationName, 5, config.Timeout);
-            using var image = new MemoryMappedFileAccessor(config.ImageName, 1024, config.Timeout);
+            using var hostSide = Programs.AreaHostSide(config, appData);
             using var plugin = Process.Start(new ProcessStartInfo(config.ApplicationPath) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, ArgumentList = { config.ImageName, config.CommunicationName, appData, Environment.ProcessId.ToString() } })!;
             try
             {
