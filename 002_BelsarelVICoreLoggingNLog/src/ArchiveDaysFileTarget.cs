@@ -9,34 +9,34 @@ namespace Belsarel.VI.Core.Logging.NLog
 	{
 		/// <summary>役割のよく似ているアーカイブファイル管理を流用したインスタンス。</summary>
 		private OldArchiveRemover archiveRemover;
+		/// <summary>初期化前に設定された保持期間。InitializeTarget で削除機能に渡します。</summary>
+		private int maxArchiveDays = 14;
+		/// <summary>初期化前に設定された古いファイル削除の有効状態。</summary>
+		private bool isEnabledArchiveDays;
 
 		/// <summary>削除するアーカイブの保持期間を日単位で Gets or sets 値を取得または設定します。</summary>
-		/// <exception cref="NullReferenceException"></exception>
 		public int MaxArchiveDays
 		{
-			// Returns 0 until InitializeTarget has created the remover.
-			get => this.archiveRemover?.MaxArchiveDays ?? default;
+			get => this.maxArchiveDays;
 			set
 			{
-				// Assigning before initialization throws, so this cannot be set in an object
+				// Kept until InitializeTarget creates the remover, so it can be set in an object
 				// initializer at construction time.
-				if (this.archiveRemover == null)
-					throw new NullReferenceException(nameof(this.archiveRemover));
-
-				this.archiveRemover.MaxArchiveDays = value;
+				this.maxArchiveDays = value;
+				if (this.archiveRemover != null)
+					this.archiveRemover.MaxArchiveDays = value;
 			}
 		}
 
 		/// <summary>古いファイル削除を有効にするかどうかの Gets or sets 値を取得または設定します。</summary>
 		public bool IsEnabledArchiveDays
 		{
-			get => this.archiveRemover?.IsEnabledArchiveDays ?? default;
+			get => this.isEnabledArchiveDays;
 			set
 			{
-				if (this.archiveRemover == null)
-					throw new NullReferenceException(nameof(this.archiveRemover));
-
-				this.archiveRemover.IsEnabledArchiveDays = value;
+				this.isEnabledArchiveDays = value;
+				if (this.archiveRemover != null)
+					this.archiveRemover.IsEnabledArchiveDays = value;
 			}
 		}
 
@@ -58,7 +58,12 @@ namespace Belsarel.VI.Core.Logging.NLog
 			// parts of FileName.
 			string outputDirectoryPath = Path.GetDirectoryName(this.FileName.Render(new global::NLog.LogEventInfo()));
 
-			this.archiveRemover = new OldArchiveRemover(outputDirectoryPath);
+			// The period is set before enabling, because enabling runs the first removal pass.
+			this.archiveRemover = new OldArchiveRemover(outputDirectoryPath)
+			{
+				MaxArchiveDays = this.maxArchiveDays,
+				IsEnabledArchiveDays = this.isEnabledArchiveDays,
+			};
 		}
 
 		/// <summary>

@@ -109,6 +109,10 @@ namespace Belsarel.VI.Core.Logging.NLog
 
 				// 過去ログファイル圧縮 
 				EnableArchiveFileCompression = this.nlogConfig.EnableFileCompression,
+
+				// 保持日数を過ぎたアーカイブの削除
+				MaxArchiveDays = this.nlogConfig.MaxArchiveDays,
+				IsEnabledArchiveDays = this.nlogConfig.IsEnabledArchiveDays,
 			};
 
 			// The main target is named like the console target, so a lookup by this name can
@@ -141,6 +145,10 @@ namespace Belsarel.VI.Core.Logging.NLog
 
 				// 過去ログファイル圧縮 
 				EnableArchiveFileCompression = this.nlogConfig.EnableFileCompression,
+
+				// 保持日数を過ぎたアーカイブの削除
+				MaxArchiveDays = this.nlogConfig.MaxArchiveDays,
+				IsEnabledArchiveDays = this.nlogConfig.IsEnabledArchiveDays,
 			};
 			#endregion
 

@@ -123,6 +123,39 @@ namespace Belsarel.VI.Core.Tests.Logging
         }
 
         [Fact]
+        public void NLogLoggerBuiltAsThePluginsBuildItRemovesArchivesPerSettingsFile()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "nlog-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                string configDir = Path.Combine(dir, "log.txt"), logs = Path.Combine(dir, "logs");
+                string exe = Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetEntryAssembly().Location);
+                // The first logger writes the settings file, which is then edited as a user would.
+                new NLogLogger(configDir, dir, true, true);
+                string settings = Path.Combine(configDir, exe + ".NLog.json");
+                File.WriteAllText(settings, File.ReadAllText(settings)
+                    .Replace("\"isEnabledArchiveDays\": false", "\"isEnabledArchiveDays\": true")
+                    .Replace("\"maxArchiveDays\": 14", "\"maxArchiveDays\": 3"));
+                Directory.CreateDirectory(logs);
+                foreach (int days in new[] { 20, 10, 5, 1 })
+                {
+                    string zip = Path.Combine(logs, $"a{days}.zip");
+                    File.WriteAllText(zip, "x");
+                    File.SetLastWriteTime(zip, DateTime.Now.AddDays(-days));
+                }
+
+                new NLogLogger(configDir, dir, true, true);
+
+                Assert.Equal(new[] { "a1.zip" }, Directory.GetFiles(logs, "*.zip").Select(Path.GetFileName));
+            }
+            finally
+            {
+                global::NLog.LogManager.Configuration = null;
+                try { Directory.Delete(dir, true); } catch { }
+            }
+        }
+
+        [Fact]
         public void OldArchiveRemoverDeletesOnlyArchivesOlderThanMaxDays()
         {
             string dir = Path.Combine(Path.GetTempPath(), "arch-" + Guid.NewGuid().ToString("N"));
