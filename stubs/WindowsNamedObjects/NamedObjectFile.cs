@@ -1,7 +1,9 @@
 // Stand-in for Windows named kernel objects, which .NET on Linux does not provide
 // (PlatformNotSupportedException). Compiled into 008 only when not building on Windows.
 // Each named object is a file under /dev/shm (or the temp folder), shared by every process that
-// opens the same name; the creator deletes it when disposed.
+// opens the same name; the creator deletes it when disposed. The creator also holds a lock on the
+// file that the kernel drops when the creating process ends, however it ends; a name whose creator
+// has ended counts as absent and is created afresh, as Windows drops an object with its last handle.
 using System.Collections.Concurrent;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -16,8 +18,12 @@ namespace Belsarel.VI.Core.Imaging.Plugin
         internal static string PathOf(string kind, string name) =>
             Path.Combine(Folder, "belsarel-" + kind + "-" + name.Replace('/', '_').Replace('\\', '_'));
 
-        private const int ReadWrite = 2, Create = 0x40, Exclusive = 0x80;
+        private const int ReadWrite = 2, Create = 0x40, Exclusive = 0x80, CloseOnExec = 0x80000;
         private const int NoSuchFile = 2, FileExists = 17;
+        // fcntl commands and lock types of open-file-description locks, and the byte the creator locks.
+        private const int GetLock = 36, SetLock = 37;
+        private const short WriteLock = 1, Unlocked = 2;
+        private const long CreatorByte = 1L << 40;
         private static readonly ConcurrentDictionary<string, bool> Created = new ConcurrentDictionary<string, bool>();
 
         static NamedObjectFile()
@@ -35,16 +41,52 @@ namespace Belsarel.VI.Core.Imaging.Plugin
         /// </summary>
         internal static SafeFileHandle Open(string path, FileMode mode)
         {
-            var fd = open(path, mode == FileMode.CreateNew ? ReadWrite | Create | Exclusive : ReadWrite, 0x1B6 /* 0666 */);
-            if (fd < 0)
-            {
-                var errno = Marshal.GetLastWin32Error();
-                if (errno == NoSuchFile) throw new FileNotFoundException("No such named object", path);
-                if (errno == FileExists) throw new IOException("The named object exists: " + path);
-                throw new IOException("open failed: " + errno);
-            }
-            if (mode == FileMode.CreateNew) Created[path] = true;
+            if (mode == FileMode.CreateNew) return CreateNew(path);
+            var fd = open(path, ReadWrite | CloseOnExec, 0);
+            if (fd < 0) throw Failure(path);
             return new SafeFileHandle((System.IntPtr)fd, true);
+        }
+
+        /// <summary>
+        /// Creates the file and takes the creator's lock on it; a file whose creator has ended is
+        /// replaced. Creators take turns under the folder's lock, so no file is seen before it is locked.
+        /// </summary>
+        private static SafeFileHandle CreateNew(string path)
+        {
+            using var folder = new SafeFileHandle((System.IntPtr)open(Folder, CloseOnExec, 0), true);
+            using (Lock(folder))
+            {
+                var fd = open(path, ReadWrite | Create | Exclusive | CloseOnExec, 0x1B6 /* 0666 */);
+                if (fd < 0 && Marshal.GetLastWin32Error() == FileExists && CreatorHasEnded(path))
+                {
+                    File.Delete(path);
+                    fd = open(path, ReadWrite | Create | Exclusive | CloseOnExec, 0x1B6 /* 0666 */);
+                }
+                if (fd < 0) throw Failure(path);
+                var creator = new FileRange { Type = WriteLock, Start = CreatorByte, Length = 1 };
+                fcntl(fd, SetLock, ref creator);
+                Created[path] = true;
+                return new SafeFileHandle((System.IntPtr)fd, true);
+            }
+        }
+
+        /// <summary>Whether no process holds the creator's lock on the file.</summary>
+        private static bool CreatorHasEnded(string path)
+        {
+            var fd = open(path, ReadWrite | CloseOnExec, 0);
+            if (fd < 0) return true;
+            var probe = new FileRange { Type = WriteLock, Start = CreatorByte, Length = 1 };
+            var result = fcntl(fd, GetLock, ref probe);
+            close(fd);
+            return result == 0 && probe.Type == Unlocked;
+        }
+
+        private static IOException Failure(string path)
+        {
+            var errno = Marshal.GetLastWin32Error();
+            if (errno == NoSuchFile) return new FileNotFoundException("No such named object", path);
+            if (errno == FileExists) return new IOException("The named object exists: " + path);
+            return new IOException("open failed: " + errno);
         }
 
         /// <summary>Removes a file this process created.</summary>
@@ -59,6 +101,23 @@ namespace Belsarel.VI.Core.Imaging.Plugin
 
         [DllImport("libc", SetLastError = true)]
         private static extern int flock(int fd, int operation);
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int close(int fd);
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int fcntl(int fd, int command, ref FileRange range);
+
+        /// <summary>struct flock: the byte range a lock covers.</summary>
+        [StructLayout(LayoutKind.Sequential)]
+        private struct FileRange
+        {
+            public short Type;
+            public short Whence;
+            public long Start;
+            public long Length;
+            public int ProcessId;
+        }
 
         /// <summary>Blocks until this process holds the file's exclusive lock; disposing releases it.</summary>
         internal static System.IDisposable Lock(SafeFileHandle handle) => new FileLock(handle);
