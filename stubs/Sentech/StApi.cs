@@ -16,6 +16,10 @@
 // The pixel-format converter turns BayerRG8 into BGR8 (each 2x2 cell gives its R, G and B to all
 // four pixels, so the cell's scene comes back exactly), copies BGR8 and Mono8, swaps RGB8 to BGR8
 // and turns BGR8 into Mono8 (BT.601 luma).
+//
+// SENTECH_SIMULATED_LOST_FRAME=n loses each camera after its frame n: the device then reports
+// IsDeviceLost, makes no more frames and, once EventNotification is On and the event thread is
+// started, calls the callbacks registered on its EventDeviceLost node on that thread.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -176,6 +180,10 @@ namespace Sentech.StApiDotNET
         public static int FrameIntervalMs =>
             int.TryParse(Environment.GetEnvironmentVariable("SENTECH_SIMULATED_FRAME_MS"), out var ms) && ms > 0 ? ms : 20;
 
+        /// <summary>The frame after which the camera is lost; 0 when it is never lost.</summary>
+        public static long LostFrame =>
+            long.TryParse(Environment.GetEnvironmentVariable("SENTECH_SIMULATED_LOST_FRAME"), out var frame) && frame > 0 ? frame : 0;
+
         /// <summary>The pixels of frame frameId, in this camera's pixel format (see the file header).</summary>
         public byte[] MakeFrame(long frameId)
         {
@@ -216,6 +224,11 @@ namespace Sentech.StApiDotNET
         private Thread acquisition;
         private volatile bool acquiring;
         private bool disposed;
+        private readonly object eventGate = new object();
+        private Thread events;
+        private bool eventsRunning;
+        private bool lost;
+        private long frames;
 
         internal CStDevice(SimulatedCamera camera)
         {
@@ -232,12 +245,12 @@ namespace Sentech.StApiDotNET
                 new IntegerNode("Width", camera.Width, false),
                 new IntegerNode("Height", camera.Height, false),
                 new EnumNode("PixelFormat", formats, camera.PixelFormat.ToString(), false),
-                new CommandNode("TriggerSoftware", () => dataStream?.Deliver(camera)));
+                new CommandNode("TriggerSoftware", Deliver));
         }
 
         public string DisplayName => "Simulated GigE camera " + camera.Address;
 
-        public bool IsDeviceLost => false;
+        public bool IsDeviceLost { get { lock (eventGate) return lost; } }
 
         public IStDeviceInfo GetIStDeviceInfo() => this;
 
@@ -247,9 +260,48 @@ namespace Sentech.StApiDotNET
 
         public CStDataStream CreateStDataStream(uint index) => dataStream = new CStDataStream();
 
-        public void StartEventAcquisitionThread() { }
+        /// <summary>Starts the thread that waits for the device to be lost and then reports it.</summary>
+        public void StartEventAcquisitionThread()
+        {
+            lock (eventGate)
+            {
+                if (eventsRunning) return;
+                eventsRunning = true;
+            }
+            events = new Thread(() =>
+            {
+                lock (eventGate)
+                {
+                    while (eventsRunning && !lost) Monitor.Wait(eventGate);
+                    if (!eventsRunning || localNodeMap.GetNode<IEnum>("EventNotification").StringValue != "On") return;
+                }
+                localNodeMap.GetNode<Node>("EventDeviceLost").Fire();
+            }) { IsBackground = true, Name = "Simulated camera events " + camera.Address };
+            events.Start();
+        }
 
-        public void StopEventAcquisitionThread() { }
+        public void StopEventAcquisitionThread()
+        {
+            lock (eventGate)
+            {
+                eventsRunning = false;
+                Monitor.PulseAll(eventGate);
+            }
+            if (events != null && events != Thread.CurrentThread)
+                events.Join();
+            events = null;
+        }
+
+        /// <summary>Makes one frame, unless the device is lost; loses it after frame LostFrame.</summary>
+        private void Deliver()
+        {
+            if (IsDeviceLost || dataStream == null || !dataStream.Deliver(camera)) return;
+            lock (eventGate)
+            {
+                lost = ++frames == SimulatedCamera.LostFrame;
+                Monitor.PulseAll(eventGate);
+            }
+        }
 
         /// <summary>Starts making frames on the camera's own thread.</summary>
         public void AcquisitionStart()
@@ -260,7 +312,7 @@ namespace Sentech.StApiDotNET
             {
                 while (acquiring)
                 {
-                    dataStream?.Deliver(camera);
+                    Deliver();
                     Thread.Sleep(SimulatedCamera.FrameIntervalMs);
                 }
             }) { IsBackground = true, Name = "Simulated camera " + camera.Address };
@@ -279,6 +331,7 @@ namespace Sentech.StApiDotNET
         {
             if (disposed) return;
             AcquisitionStop();
+            StopEventAcquisitionThread();
             CStSystem.Release(camera.Address);
             disposed = true;
         }
@@ -334,9 +387,10 @@ namespace Sentech.StApiDotNET
         public CStStreamBuffer RetrieveBuffer(uint timeoutMs) =>
             buffers.TryDequeue(out var buffer) ? buffer : throw new TimeoutException("No buffer");
 
-        internal void Deliver(SimulatedCamera camera)
+        /// <summary>Delivers a frame when the stream accepts one; returns whether it did.</summary>
+        internal bool Deliver(SimulatedCamera camera)
         {
-            if (!started || remaining == 0) return;
+            if (!started || remaining == 0) return false;
             if (remaining > 0) remaining--;
             var id = Interlocked.Increment(ref frameId);
             buffers.Enqueue(new CStStreamBuffer((ulong)id, new StImage(camera.PixelFormat, camera.Width, camera.Height, camera.MakeFrame(id))));
@@ -344,6 +398,7 @@ namespace Sentech.StApiDotNET
             lock (callbacks) handlers = callbacks.Values.ToArray();
             foreach (var handler in handlers)
                 handler(this, null);
+            return true;
         }
 
         public void Dispose() => StopAcquisition();

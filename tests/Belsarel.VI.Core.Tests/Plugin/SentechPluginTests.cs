@@ -70,6 +70,41 @@ namespace Belsarel.VI.Core.Tests.Plugin
         }
 
         [Fact]
+        public void ACameraLostWhileCapturingReachesTheHostAsNoImage()
+        {
+            var appData = Programs.TempFolder();
+            Environment.SetEnvironmentVariable("SENTECH_SIMULATED_CAMERAS", "127.0.0.11,64,48,Mono8");
+            Environment.SetEnvironmentVariable("SENTECH_SIMULATED_FRAME_MS", "200");
+            Environment.SetEnvironmentVariable("SENTECH_SIMULATED_LOST_FRAME", "3");
+            var plugin = Plugin("");
+            try
+            {
+                var config = new PluginImagingDeviceConfig(Programs.UniqueName("lost")) { ApplicationPath = plugin };
+                using var device = new PluginImagingDevice(config, appData);
+                device.StartCapturing();
+                using (var before = device.Capture())
+                    Assert.InRange(FrameId(before, (x, y, c) => x + 2 * y), 1, 3);
+                var captures = 1;
+                while (device.Capture() is IImage frame)
+                {
+                    Assert.InRange(FrameId(frame, (x, y, c) => x + 2 * y), 1, 3);
+                    frame.Dispose();
+                    Assert.True(++captures <= 3);
+                }
+                Assert.Null(device.Capture());
+                device.StopCapturing();
+                Assert.False(Programs.IsRunning(plugin));
+            }
+            finally
+            {
+                foreach (var name in new[] { "SENTECH_SIMULATED_CAMERAS", "SENTECH_SIMULATED_FRAME_MS", "SENTECH_SIMULATED_LOST_FRAME" })
+                    Environment.SetEnvironmentVariable(name, null);
+                Directory.Delete(appData, true);
+                Directory.Delete(Path.GetDirectoryName(plugin)!, true);
+            }
+        }
+
+        [Fact]
         public void AnAddressNoCameraHasEndsTheProgramAtStart()
         {
             var appData = Programs.TempFolder();
