@@ -790,10 +790,11 @@ namespace Belsarel.VI.Core.Data.OpenCv
         {
             using (OpenCvImage image = CreateBlendedImage(right, weight))
             {
-                // Both images are masked before the OR, so only the pixels kept by the mask take
-                // part in the result.
+                // The blend is kept inside the mask and this image outside it, so the OR gives
+                // the blend inside and this image's own pixels outside.
                 image.Mask(mask);
-                Mask(mask);
+                using (IImage outside = mask.CreateBitwiseNotImage())
+                    Mask(outside);
                 BitwiseOR(image);
             }
         }

@@ -601,65 +601,58 @@ namespace Belsarel.VI.Core.Data.OpenCv
 				{
 					mat2 = new Mat();
 					Mat[] array = new Mat[4];
-					// Dividing by 255 turns the gray image into a 0..1 weight. Multiplying by r, g
-					// and b then gives each channel a value of about gray*colour/255, so 128 with
-					// r=200 becomes about 100.
-					using (MatExpr matExpr = mat * 0.0039215686274509803 /* 255 = 1 */)
+					// Each channel is gray*colour/255 in one 8-bit scaling, so 128 with r=200
+					// becomes about 100.
+					using (MatExpr matExpr2 = mat * (b / 255.0))
 					{
-						using (Mat mat3 = matExpr)
+						using (MatExpr matExpr3 = mat * (g / 255.0))
 						{
-							using (MatExpr matExpr2 = mat3 * b)
+							using (MatExpr matExpr4 = mat * (r / 255.0))
 							{
-								using (MatExpr matExpr3 = mat3 * g)
+								// The channels are stored in B, G, R order to match
+								// OpenCV's BGR layout, so r lands in index 2.
+								array[0] = matExpr2;
+								array[1] = matExpr3;
+								array[2] = matExpr4;
+								if (drawBorder)
 								{
-									using (MatExpr matExpr4 = mat3 * r)
+									Mat mat4 = null;
+									Mat mat5 = null;
+									try
 									{
-										// The channels are stored in B, G, R order to match
-										// OpenCV's BGR layout, so r lands in index 2.
-										array[0] = matExpr2;
-										array[1] = matExpr3;
-										array[2] = matExpr4;
-										if (drawBorder)
+										mat4 = new Mat();
+										mat5 = Cv2.GetStructuringElement(MorphShapes.Ellipse, new OpenCvSharp.Size(3, 3));
+										Cv2.Erode(mat, mat4, mat5);
+										// With a border, alpha is the gray image minus one
+										// third of its 3x3 eroded version. Pixels inside a
+										// uniform 255 region get about 170, while edge
+										// pixels next to dark neighbours keep close to full
+										// alpha, so the outline stands out.
+										using (MatExpr matExpr5 = mat4 * 0.33333333333333331)
 										{
-											Mat mat4 = null;
-											Mat mat5 = null;
-											try
+											using (Mat mat6 = matExpr5)
 											{
-												mat4 = new Mat();
-												mat5 = Cv2.GetStructuringElement(MorphShapes.Ellipse, new OpenCvSharp.Size(3, 3));
-												Cv2.Erode(mat, mat4, mat5);
-												// With a border, alpha is the gray image minus one
-												// third of its 3x3 eroded version. Pixels inside a
-												// uniform 255 region get about 170, while edge
-												// pixels next to dark neighbours keep close to full
-												// alpha, so the outline stands out.
-												using (MatExpr matExpr5 = mat4 * 0.33333333333333331)
+												using (MatExpr matExpr6 = mat - mat6)
 												{
-													using (Mat mat6 = matExpr5)
-													{
-														using (MatExpr matExpr6 = mat - mat6)
-														{
-															array[3] = matExpr6;
-														}
-													}
+													array[3] = matExpr6;
 												}
 											}
-											finally
-											{
-												mat4?.Dispose();
-												mat5?.Dispose();
-											}
 										}
-										else
-										{
-											// Without a border, alpha equals the gray value
-											// itself, so dark pixels become transparent.
-											array[3] = mat;
-										}
-										Cv2.Merge(array, mat2);
-										return new OpenCvImage(mat2);
+									}
+									finally
+									{
+										mat4?.Dispose();
+										mat5?.Dispose();
 									}
 								}
+								else
+								{
+									// Without a border, alpha equals the gray value
+									// itself, so dark pixels become transparent.
+									array[3] = mat;
+								}
+								Cv2.Merge(array, mat2);
+								return new OpenCvImage(mat2);
 							}
 						}
 					}
@@ -855,6 +848,10 @@ namespace Belsarel.VI.Core.Data.OpenCv
 
 				case ResizeMode.Lanczos:
 					return InterpolationFlags.Lanczos4;
+
+				// Area interpolation: a shrunk pixel is the mean of every source pixel it covers.
+				case ResizeMode.Normal:
+					return InterpolationFlags.Area;
 
 				// Unknown modes fall back to bilinear interpolation.
 				default:

@@ -251,14 +251,12 @@ namespace Belsarel.VI.Core.Data.OpenCv
                     if (points.Rows == 0)
                         return this.Clone();
                     var rect = points.MinAreaRect();
-                    // OpenCV's angle turns the box's width side clockwise; the box is horizontal
-                    // after turning it back by that angle, and a quarter turn more when the long
-                    // side is not the wanted one.
-                    double angle = -rect.Angle;
-                    var isWide = rect.Size.Width >= rect.Size.Height;
-                    if (isWide != landscape)
-                        angle += 90;
-                    return this.Rotated(rect.Center, angle);
+                    // OpenCV's angle turns the box's width side clockwise, and the long side a
+                    // quarter turn more when the box is tall. The image is turned back by the
+                    // smallest turn that brings the long side to the wanted direction.
+                    double tilt = rect.Angle + (rect.Size.Width >= rect.Size.Height ? 0 : 90) - (landscape ? 0 : 90);
+                    tilt -= Math.Round(tilt / 180) * 180;
+                    return this.Rotated(rect.Center, -tilt);
                 }
             }
             catch (Exception ex)
@@ -532,21 +530,27 @@ namespace Belsarel.VI.Core.Data.OpenCv
 
         #region Drawing
 
+        /// <summary>
+        /// 描画色。1 チャンネル画像では DrawRect と同じく A, R, G, B の最大値を輝度とします。
+        /// </summary>
+        private Scalar DrawingScalar(Color color) =>
+            this.ChannelNum == 1 ? new Scalar(Math.Max(color.A, Math.Max(color.R, Math.Max(color.B, color.G)))) : ToScalar(color);
+
         public override void DrawLine(SysDrawingPoint startPoint, SysDrawingPoint endPoint, Color color, int thickness)
         {
-            this.mat.Line(new Point(startPoint.X, startPoint.Y), new Point(endPoint.X, endPoint.Y), ToScalar(color), thickness);
+            this.mat.Line(new Point(startPoint.X, startPoint.Y), new Point(endPoint.X, endPoint.Y), DrawingScalar(color), thickness);
         }
 
         public override void DrawPolyLines(List<List<SysDrawingPoint>> pointsList, bool isClosed, Color color, int thickness)
         {
             if (pointsList == null) throw new ArgumentNullException(nameof(pointsList));
-            Cv2.Polylines(this.mat, pointsList.Select(points => points.Select(point => new Point(point.X, point.Y))), isClosed, ToScalar(color), thickness);
+            Cv2.Polylines(this.mat, pointsList.Select(points => points.Select(point => new Point(point.X, point.Y))), isClosed, DrawingScalar(color), thickness);
         }
 
         public override void DrawCircle(Circle circle, Color color, int thickness)
         {
             if (circle == null) throw new ArgumentNullException(nameof(circle));
-            this.mat.Circle(new Point(circle.CenterPoint.X, circle.CenterPoint.Y), (int)Math.Round(circle.Radius), ToScalar(color), thickness);
+            this.mat.Circle(new Point(circle.CenterPoint.X, circle.CenterPoint.Y), (int)Math.Round(circle.Radius), DrawingScalar(color), thickness);
         }
 
         /// <summary>
@@ -557,14 +561,14 @@ namespace Belsarel.VI.Core.Data.OpenCv
             if (ellipse == null) throw new ArgumentNullException(nameof(ellipse));
             var box = new RotatedRect(new Point2f((float)ellipse.CenterPoint.X, (float)ellipse.CenterPoint.Y),
                 new Size2f(ellipse.ShortDiameter.Length, ellipse.LongDiameter.Length), (float)ellipse.Angle);
-            this.mat.Ellipse(box, ToScalar(color), thickness);
+            this.mat.Ellipse(box, DrawingScalar(color), thickness);
         }
 
         public override void DrawContours(IContourPoints contour, Color color, int thickness, int offsetX = 0, int offsetY = 0)
         {
             if (contour == null) throw new ArgumentNullException(nameof(contour));
             var points = contour.ToPoints().Select(point => new Point(point.X, point.Y));
-            this.mat.DrawContours(new[] { points }, -1, ToScalar(color), thickness, LineTypes.Link8, null, int.MaxValue, new Point(offsetX, offsetY));
+            this.mat.DrawContours(new[] { points }, -1, DrawingScalar(color), thickness, LineTypes.Link8, null, int.MaxValue, new Point(offsetX, offsetY));
         }
 
         #endregion

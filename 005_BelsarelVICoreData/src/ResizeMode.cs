@@ -7,6 +7,6 @@ namespace Belsarel.VI.Core.Data
         Nearest,
         NearestNeighbor = Nearest,
         Lanczos = Lanczos4,
-        Normal = Linear,
+        Normal = 3,
     }
 }

@@ -16,7 +16,8 @@ namespace Belsarel.VI.Core.Tests.OpenCv
         {
             var image = Gray(60, 60, (x, y) => 0);
             image.DrawCircle(new Circle(new PointD(30, 30), 20), Color.White, -1);
-            image.DrawCircle(new Circle(new PointD(30, 30), 8), Color.Black, -1);
+            // On a gray image the largest of A, R, G and B is drawn, so the hole takes transparent black.
+            image.DrawCircle(new Circle(new PointD(30, 30), 8), Color.FromArgb(0, 0, 0, 0), -1);
             return image;
         }
 
@@ -138,34 +139,34 @@ namespace Belsarel.VI.Core.Tests.OpenCv
         }
 
         [Fact]
-        public void DrawingOntoAnImage()
+        public void DrawingOntoAGrayImageUsesTheColoursLargestComponent()
         {
             using var canvas = Gray(50, 50, (x, y) => 0);
-            canvas.DrawLine(new Point(0, 0), new Point(49, 0), Color.White, 1);
-            canvas.DrawPolyLines(new List<List<Point>> { new List<Point> { new Point(0, 10), new Point(49, 10) } }, false, Color.White, 1);
-            canvas.DrawCircle(new Circle(new PointD(25, 25), 5), Color.White, -1);
+            canvas.DrawLine(new Point(0, 0), new Point(49, 0), Color.Red, 1);
+            canvas.DrawPolyLines(new List<List<Point>> { new List<Point> { new Point(0, 10), new Point(49, 10) } }, false, Color.Red, 1);
+            canvas.DrawCircle(new Circle(new PointD(25, 25), 5), Color.Red, -1);
             Assert.Equal((255, 255, 255, 0), (At(canvas, 30, 0), At(canvas, 30, 10), At(canvas, 25, 25), At(canvas, 40, 40)));
 
             new Ellipse(new PointD(10, 40), new LineLength(4, new PointD(8, 40), new PointD(12, 40)), new LineLength(8, new PointD(10, 36), new PointD(10, 44)), 0)
-                .Draw(canvas, Color.White, -1, 30, 0);
+                .Draw(canvas, Color.Red, -1, 30, 0);
             Assert.Equal((255, 0), (At(canvas, 40, 43), At(canvas, 10, 40)));
 
             using var ring = Ring();
             var contour = ring.CreateContours(true).Single();
             using var drawn = Gray(60, 60, (x, y) => 0);
-            contour.Draw(drawn, Color.White, 1);
+            contour.Draw(drawn, Color.Red, 1);
             Assert.Equal((255, 0), (At(drawn, 30, 10), At(drawn, 30, 30)));
             using var shifted = Gray(60, 60, (x, y) => 0);
-            contour.Holes.Draw(shifted, Color.White, -1, 2, 0);
+            contour.Holes.Draw(shifted, Color.Red, -1, 2, 0);
             Assert.Equal((255, 0), (At(shifted, 32, 30), At(shifted, 30, 15)));
             contour.CalculateConvexHull(0, -1);
             using var hull = Gray(60, 60, (x, y) => 0);
-            contour.ConvexHull.Draw(hull, Color.White, 1);
+            contour.ConvexHull.Draw(hull, Color.Red, 1);
             Assert.Equal(255, At(hull, 30, 10));
             using var deficit = new DeficitMaxArea(new OpenCvContourPoints(new List<PointD> { new PointD(1, 1), new PointD(5, 1), new PointD(5, 5), new PointD(1, 5) }));
             Assert.Equal(16, deficit.Area);
             using var deficitImage = Gray(10, 10, (x, y) => 0);
-            deficit.Draw(deficitImage, Color.White, -1);
+            deficit.Draw(deficitImage, Color.Red, -1);
             Assert.Equal((255, 0), (At(deficitImage, 3, 3), At(deficitImage, 7, 7)));
         }
     }

@@ -95,6 +95,19 @@ namespace Belsarel.VI.Core.Tests.OpenCv
             var rect = straight.GetConnectedComponetBlobs(0.5).OrderByDescending(b => b.Area).First().Rect;
             Assert.True(rect.Width > 50 && rect.Height < 16, rect.ToString());
 
+            // A bar with a hole at its right end is turned back by its tilt only: never upside down.
+            using var marked = Gray(100, 100, (x, y) => (byte)(x >= 20 && x < 80 && y >= 40 && y < 60 && !(x >= 65 && x < 75 && y >= 45 && y < 55) ? 255 : 0));
+            using (var level = marked.CreateRotateCorrectionImage(true))
+                Assert.Equal(0, MeanDifference(level, marked), 1);
+            foreach (var angle in new[] { 5, -5 })
+            {
+                using var turned = marked.CreateRotatedImage(new BoundingBox { Rect = new Rectangle(0, 0, 100, 100), Angle = angle });
+                using var untilted = turned.CreateRotateCorrectionImage(true);
+                using var left = untilted.Crop(0, 0, 50, 100);
+                using var right = untilted.Crop(50, 0, 50, 100);
+                Assert.True(right.Sum() < left.Sum() - 10000, $"{angle}: {left.Sum()} {right.Sum()}");
+            }
+
             using var moved = master.Crop(-6, -4, 100, 100);
             using var translated = moved.CreateTranslateCorrectionImage(master);
             Assert.Equal(0, MeanDifference(translated, master), 1);

@@ -117,6 +117,10 @@ namespace Belsarel.VI.Core.Tests.OpenCv
             Assert.Equal(4, withAlpha.ChannelNum);
             using var tinted = Gray(2, 1, (x, y) => 255).CreateColorImage(200, 100, 50, false);
             Assert.Equal((4, 50, 100, 200, 255), (tinted.ChannelNum, (int)At(tinted, 0, 0, 0), (int)At(tinted, 0, 0, 1), (int)At(tinted, 0, 0, 2), (int)At(tinted, 0, 0, 3)));
+            // Each channel is gray*colour/255.
+            using var grays = Gray(4, 1, (x, y) => new byte[] { 0, 100, 128, 255 }[x]);
+            using var shaded = grays.CreateColorImage(200, 0, 0, false);
+            Assert.Equal(new[] { 0, 78, 100, 200 }, Enumerable.Range(0, 4).Select(x => (int)At(shaded, x, 0, 2)));
         }
 
         [Fact]
@@ -259,8 +263,8 @@ namespace Belsarel.VI.Core.Tests.OpenCv
             using (var xor = a.CreateBitwiseXORImage(b)) Assert.Equal(new byte[] { 90, 60 ^ 90, 120 ^ 90, 180 ^ 90 }, xor.ToDataBytes());
             using (var not = a.CreateBitwiseNotImage()) Assert.Equal(new byte[] { 255, 195, 135, 75 }, not.ToDataBytes());
             using (var weighted = a.CreateAddWeightedImage(b, 0.5)) Assert.Equal(new byte[] { 45, 75, 105, 135 }, weighted.ToDataBytes());
-            // With a mask, the blend and this image are both masked and ORed; outside the mask is 0.
-            using (var weightedMasked = a.CreateAddWeightedImage(b, mask, 0.5)) Assert.Equal(new byte[] { 45, 75 | 60, 0, 0 }, weightedMasked.ToDataBytes());
+            // With a mask, the blend inside the mask and this image's own pixels outside it.
+            using (var weightedMasked = a.CreateAddWeightedImage(b, mask, 0.5)) Assert.Equal(new byte[] { 45, 75, 120, 180 }, weightedMasked.ToDataBytes());
             using (var diff = a.CreateAbsoluteDifference(b)) Assert.Equal(new byte[] { 90, 30, 30, 90 }, diff.ToDataBytes());
             using (var sub = a.CreateSubtractImage(b)) Assert.Equal(new byte[] { 0, 0, 30, 90 }, sub.ToDataBytes());
         }
@@ -278,6 +282,11 @@ namespace Belsarel.VI.Core.Tests.OpenCv
             Assert.Equal(80, histogram.Count);
             Assert.Equal((0, 1, 1, 0), (histogram[9], histogram[10], histogram[19], histogram[20]));
             Assert.Equal((255, 0), (image.GetHistogramX()[10], image.GetHistogramX()[5]));
+            // Each column is the mean of the whole height: 200 in only the top or bottom quarter gives 50.
+            using var quarters = Gray(4, 40, (x, y) => (byte)new[] { y < 10 ? 200 : 0, 100, y >= 30 ? 200 : 0, 40 }[x]);
+            Assert.Equal(new[] { 50, 100, 50, 40 }, quarters.GetHistogramX());
+            using var topBlock = Gray(20, 40, (x, y) => (byte)(x >= 5 && x < 10 && y < 10 ? 255 : 0));
+            Assert.Equal(new[] { (0, 5), (1, 5), (0, 10) }, topBlock.GetBinaryFrequencyX(0.2).Select(kv => (kv.Key, kv.Value)));
 
             using var single = ImageFactory.Box(30, 30, 5, 5, 10, 10);
             var onlyLargest = single.CropConnectedComponetRects(single, 0.5, true);
