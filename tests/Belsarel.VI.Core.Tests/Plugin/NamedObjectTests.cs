@@ -16,7 +16,7 @@ namespace Belsarel.VI.Core.Tests.Plugin
         /// Child process: creates a named semaphore and 008's shared memory of the given name, leaves
         /// the semaphore released and ends without disposing either, as a crashed plugin or host does.
         /// </summary>
-        public static void Main(string[] args)
+        static void Main(string[] args)
         {
             if (args.Length != 1) return;
             var semaphore = NewSemaphore(0, args[0]);
