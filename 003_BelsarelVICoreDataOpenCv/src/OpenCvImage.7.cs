@@ -450,7 +450,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 case 1:
                     // On a single-channel image the colour becomes one intensity, the largest of
                     // its A, R, G and B components.
-                    this.mat.Rectangle(new OpenCvSharp.Rect(nX, nY, nWidth, nHeigth), new OpenCvSharp.Scalar(Math.Max(color.A, Math.Max(color.R, Math.Max(color.B, color.G)))), thickness);
+                    this.mat.Rectangle(new OpenCvSharp.Rect(nX, nY, nWidth, nHeigth), DrawingScalar(color), thickness);
                     break;
                 case 3:
                     // OpenCV stores colour images as BGR, so the red and blue components are

@@ -531,7 +531,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
         #region Drawing
 
         /// <summary>
-        /// 描画色。1 チャンネル画像では DrawRect と同じく A, R, G, B の最大値を輝度とします。
+        /// 描画色。1 チャンネル画像では A, R, G, B の最大値を輝度とします（DrawRect と共通）。
         /// </summary>
         private Scalar DrawingScalar(Color color) =>
             this.ChannelNum == 1 ? new Scalar(Math.Max(color.A, Math.Max(color.R, Math.Max(color.B, color.G)))) : ToScalar(color);

@@ -228,7 +228,6 @@ namespace Sentech.StApiDotNET
         private Thread events;
         private bool eventsRunning;
         private bool lost;
-        private long frames;
 
         internal CStDevice(SimulatedCamera camera)
         {
@@ -295,10 +294,12 @@ namespace Sentech.StApiDotNET
         /// <summary>Makes one frame, unless the device is lost; loses it after frame LostFrame.</summary>
         private void Deliver()
         {
-            if (IsDeviceLost || dataStream == null || !dataStream.Deliver(camera)) return;
+            if (IsDeviceLost || dataStream == null) return;
+            var id = dataStream.Deliver(camera);
+            if (id == 0) return;
             lock (eventGate)
             {
-                lost = ++frames == SimulatedCamera.LostFrame;
+                lost = id == SimulatedCamera.LostFrame;
                 Monitor.PulseAll(eventGate);
             }
         }
@@ -387,10 +388,10 @@ namespace Sentech.StApiDotNET
         public CStStreamBuffer RetrieveBuffer(uint timeoutMs) =>
             buffers.TryDequeue(out var buffer) ? buffer : throw new TimeoutException("No buffer");
 
-        /// <summary>Delivers a frame when the stream accepts one; returns whether it did.</summary>
-        internal bool Deliver(SimulatedCamera camera)
+        /// <summary>Delivers a frame when the stream accepts one; returns its id, or 0 when it did not.</summary>
+        internal long Deliver(SimulatedCamera camera)
         {
-            if (!started || remaining == 0) return false;
+            if (!started || remaining == 0) return 0;
             if (remaining > 0) remaining--;
             var id = Interlocked.Increment(ref frameId);
             buffers.Enqueue(new CStStreamBuffer((ulong)id, new StImage(camera.PixelFormat, camera.Width, camera.Height, camera.MakeFrame(id))));
@@ -398,7 +399,7 @@ namespace Sentech.StApiDotNET
             lock (callbacks) handlers = callbacks.Values.ToArray();
             foreach (var handler in handlers)
                 handler(this, null);
-            return true;
+            return id;
         }
 
         public void Dispose() => StopAcquisition();

@@ -43,7 +43,7 @@ namespace Belsarel.VI.Core.Imaging.Plugin
         {
             if (mode == FileMode.CreateNew) return CreateNew(path);
             var fd = open(path, ReadWrite | CloseOnExec, 0);
-            if (fd < 0) throw Failure(path);
+            if (fd < 0) throw Failure(path, Marshal.GetLastWin32Error());
             return new SafeFileHandle((System.IntPtr)fd, true);
         }
 
@@ -56,13 +56,14 @@ namespace Belsarel.VI.Core.Imaging.Plugin
             using var folder = new SafeFileHandle((System.IntPtr)open(Folder, CloseOnExec, 0), true);
             using (Lock(folder))
             {
-                var fd = open(path, ReadWrite | Create | Exclusive | CloseOnExec, 0x1B6 /* 0666 */);
-                if (fd < 0 && Marshal.GetLastWin32Error() == FileExists && CreatorHasEnded(path))
+                int fd;
+                while ((fd = open(path, ReadWrite | Create | Exclusive | CloseOnExec, 0x1B6 /* 0666 */)) < 0)
                 {
+                    // Read before the probe, whose own calls would overwrite it.
+                    var errno = Marshal.GetLastWin32Error();
+                    if (errno != FileExists || !CreatorHasEnded(path)) throw Failure(path, errno);
                     File.Delete(path);
-                    fd = open(path, ReadWrite | Create | Exclusive | CloseOnExec, 0x1B6 /* 0666 */);
                 }
-                if (fd < 0) throw Failure(path);
                 var creator = new FileRange { Type = WriteLock, Start = CreatorByte, Length = 1 };
                 fcntl(fd, SetLock, ref creator);
                 Created[path] = true;
@@ -81,9 +82,8 @@ namespace Belsarel.VI.Core.Imaging.Plugin
             return result == 0 && probe.Type == Unlocked;
         }
 
-        private static IOException Failure(string path)
+        private static IOException Failure(string path, int errno)
         {
-            var errno = Marshal.GetLastWin32Error();
             if (errno == NoSuchFile) return new FileNotFoundException("No such named object", path);
             if (errno == FileExists) return new IOException("The named object exists: " + path);
             return new IOException("open failed: " + errno);
