@@ -15,7 +15,8 @@ namespace Belsarel.VI.Core.Serialization
         public static T Clone<T>(this T self, IEnumerable<Type> knownTypes = null) where T : IJsonClonable
         {
             string _Json = JsonSerializer.ToJsonString(self, knownTypes);
-            return JsonSerializer.FromJsonString<T>(_Json, knownTypes);
+            // Read back as the runtime type that ToJsonString wrote, so a derived instance held as T stays derived.
+            return (T)typeof(JsonSerializer).GetMethod(nameof(JsonSerializer.FromJsonString)).MakeGenericMethod(self.GetType()).Invoke(null, new object[] { _Json, knownTypes, false });
         }
     }
 }

@@ -110,17 +110,14 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera.Jai.Host.Camera
 
         public void CameraConfig(LineCameraCaptureConfig config)
         {
-            _config = config;
-
             if (_camctrl == null)
             {
                 throw new Exception("カメラ設定エラー　オープンしていません。");
             }
 
-            // Overlap equal to the image height is accepted; only a larger value is rejected.
-            // _config has already been replaced before this check, so Overlap reports the rejected
-            // value.
-            if (_config.OverlapImageHeight > _config.ImageHeight)
+            // Overlap equal to the image height is accepted; only a larger value is rejected, and
+            // a rejected config is not kept.
+            if (config.OverlapImageHeight > config.ImageHeight)
             {
                 throw new Exception("画像高さよりオーバーラップが大きい。");
             }
@@ -133,6 +130,8 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera.Jai.Host.Camera
             {
                 throw new Exception(ex.Message);
             }
+
+            _config = config;
         }
 
         public void CaptureStart()

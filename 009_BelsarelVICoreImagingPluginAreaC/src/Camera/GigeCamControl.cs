@@ -33,8 +33,7 @@ namespace Belsarel.VI.Core.Imaging.Plugin.AreaCamera.OmronSentech.Test.Host.Came
         {
             get
             {
-                // True as soon as a camera object was accepted by CameraOpen; it is not cleared by
-                // CameraClose.
+                // True from a camera object accepted by CameraOpen until CameraClose.
                 return (_camctrl != null);
             }
         }
@@ -138,6 +137,7 @@ namespace Belsarel.VI.Core.Imaging.Plugin.AreaCamera.OmronSentech.Test.Host.Came
         public void CameraClose()
         {
             _camctrl?.CloseCam();
+            _camctrl = null;
         }
 
         /// <summary>

@@ -13,8 +13,8 @@ namespace Belsarel.VI.Core.Imaging.Plugin.AreaCamera.OmronSentech.Test.Host.Came
         //カメラ関連変数
         private static CStApiAutoInit _api = null;
         /// <summary>
-        /// Static, so every GigeCamSentech shares one API and system object; each construction
-        /// creates new ones and replaces the previous ones without disposing them.
+        /// Static, so every GigeCamSentech shares one API and system object; the first construction
+        /// creates them and later ones reuse them.
         /// </summary>
         private static CStSystem _system = null;
         private CStDevice _cam = null;
@@ -45,8 +45,8 @@ namespace Belsarel.VI.Core.Imaging.Plugin.AreaCamera.OmronSentech.Test.Host.Came
         {
             try
             {
-                _api = new CStApiAutoInit();
-                _system = new CStSystem();
+                _api ??= new CStApiAutoInit();
+                _system ??= new CStSystem();
             }
             catch (Exception ex)
             {
@@ -62,6 +62,8 @@ namespace Belsarel.VI.Core.Imaging.Plugin.AreaCamera.OmronSentech.Test.Host.Came
         {
             _system?.Dispose();
             _api?.Dispose();
+            _system = null;
+            _api = null;
         }
 
         /// <summary>
@@ -188,17 +190,21 @@ namespace Belsarel.VI.Core.Imaging.Plugin.AreaCamera.OmronSentech.Test.Host.Came
                 {
                     IsOpen = false;
                     // The callback is removed before stopping so no frame reaches handlers during
-                    // shutdown; any failure here returns false and skips the remaining steps.
+                    // shutdown; a failure in a step returns false, and the stream and device are
+                    // still disposed.
                     ResetCallbackCam();
                     _cam.AcquisitionStop();
                     _dataStream?.StopAcquisition();
                     _cam?.StopEventAcquisitionThread();
-                    _dataStream?.Dispose();
-                    _cam?.Dispose();
                 }
                 catch
                 {
                     return false;
+                }
+                finally
+                {
+                    _dataStream?.Dispose();
+                    _cam?.Dispose();
                 }
             }
             return true;

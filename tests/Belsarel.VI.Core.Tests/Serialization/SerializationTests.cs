@@ -17,7 +17,7 @@ namespace Belsarel.VI.Core.Tests.Serialization
             [DataMember] public Base Part { get; set; }
         }
 
-        [DataContract] public class Base { [DataMember] public int A { get; set; } }
+        [DataContract] public class Base : IJsonSerializerCloneable { [DataMember] public int A { get; set; } }
         [DataContract] public class Derived : Base { [DataMember] public string B { get; set; } }
 
         [Serializable]
@@ -55,6 +55,9 @@ namespace Belsarel.VI.Core.Tests.Serialization
             var clone = original.Clone(new[] { typeof(Derived) });
             Assert.NotSame(original, clone);
             AssertSame(original, clone);
+            // A derived instance cloned through its base type stays derived.
+            var part = Assert.IsType<Derived>(original.Part.Clone());
+            Assert.Equal((5, "x"), (part.A, part.B));
         }
 
         [Fact]
