@@ -58,9 +58,9 @@ namespace Belsarel.VI.Core.Logging.NLog
 				string extension = ".event.log";
 				if (this.EnableFileCompression) extension = ".event.zip";
 
-				// With compression on the pattern is "<exe>.event.event.zip", because ".event"
-				// appears both in the literal and in the extension.
-				return Path.Combine(this.OutputDirectory, $"{Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location)}.event{extension}");
+				// The extension carries the ".event" part, so archives are named "<exe>.event.zip"
+				// after the event log file "<exe>.event".
+				return Path.Combine(this.OutputDirectory, $"{Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location)}{extension}");
 			}
 		}
 
@@ -129,9 +129,8 @@ namespace Belsarel.VI.Core.Logging.NLog
 
 				// 旧形式の Layout 文字列を修正
 				settings.Layout = settings.Layout?.Replace("${date}", string.Empty);
-				// Layout can be null here if the file had a null layout, and then Contains throws
-				// even though the lines before and after use ?.
-				if (!settings.Layout.Contains("fromlog"))
+				// A null layout from the file is left null.
+				if (settings.Layout?.Contains("fromlog") == false)
 				{
 					// An older "| ${event-properties:" form is rewritten to bracket form unless
 					// the layout already has "fromlog".
