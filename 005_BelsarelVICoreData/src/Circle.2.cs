@@ -35,8 +35,7 @@ namespace Belsarel.VI.Core.Data
 
         public void Shift(double shiftX, double shiftY)
         {
-            // The shared centre is changed in place, so any clone or caller holding the same
-            // PointD also moves.
+            // The centre is changed in place, so a caller holding the same PointD also moves.
             CenterPoint.X += shiftX;
             CenterPoint.Y += shiftY;
         }
@@ -46,9 +45,8 @@ namespace Belsarel.VI.Core.Data
         /// </summary>
         public Circle Clone()
         {
-            // The clone keeps the same centre point object, so a later Shift on either one moves
-            // both.
-            return new Circle(this.CenterPoint, this.Radius);
+            // A new centre point, so a later Shift on either one leaves the other in place.
+            return new Circle(new PointD(this.CenterPoint.X, this.CenterPoint.Y), this.Radius);
         }
     }
 }

@@ -29,6 +29,6 @@ namespace Belsarel.VI.Core.Data
             CenterPoint.Y += shiftY;
         }
 
-        public Circle Clone() => new Circle(CenterPoint, Radius);
+        public Circle Clone() => new Circle(new PointD(CenterPoint.X, CenterPoint.Y), Radius);
     }
 }

@@ -45,7 +45,7 @@ namespace Belsarel.VI.Core.Data
         {
             _unknownClassName = unknownClassName;
         }
-        private ClassifierScoreMap(ClassifierScoreMap classResult)
+        private ClassifierScoreMap(ClassifierScoreMap classResult) : this(classResult._unknownClassName)
         {
             ClassName = classResult.ClassName;
             // Copying the blob list into a new list keeps the two instances' blob collections

@@ -137,9 +137,9 @@ namespace Belsarel.VI.Core.Data {
                 Area = area;
                 return;
             }
-            // Holes must be non-null when holes are excluded. For example, an outer area of 500
-            // with holes of 40 and 60 gives 400.
-            var hArea = Holes.HolesPoints.Sum(x => x.ContourArea());
+            // A contour built without Holes has nothing to exclude. For example, an outer area of
+            // 500 with holes of 40 and 60 gives 400.
+            var hArea = Holes?.HolesPoints.Sum(x => x.ContourArea()) ?? 0;
             Area = area - hArea;
         }
         /// <summary>
@@ -272,13 +272,14 @@ namespace Belsarel.VI.Core.Data {
         /// <param name="minCount">最小个数</param>
         /// <param name="maxCount">最大个数</param>
         public void CheckHoles(int minCount, int maxCount, bool isOutRange) {
+            // A contour built without Holes counts as having none.
+            var count = Holes?.Count ?? 0;
             if (!isOutRange) {
-                // Holes must be set before this check.
-                if ((Holes.Count < minCount || (maxCount >= 0 && Holes.Count > maxCount))) {
+                if ((count < minCount || (maxCount >= 0 && count > maxCount))) {
                     IsEnabled = false;
                 }
             } else {
-                if (Holes.Count >= minCount && (Holes.Count <= maxCount || maxCount < 0)) {
+                if (count >= minCount && (count <= maxCount || maxCount < 0)) {
                     IsEnabled = false;
                 }
             }

@@ -303,10 +303,11 @@ namespace Belsarel.VI.Core.Data
         /// </para>
         public void CheckHoles(int minCount, int maxCount, bool isOutRange)
         {
-            // This reads Holes.Count directly, so it needs a contour built with a non-null Holes.
+            // A contour built without Holes counts as having none.
+            var count = Holes?.Count ?? 0;
             var ret = isOutRange
-                ? (Holes.Count > minCount) && ((Holes.Count < maxCount) || (maxCount < 0))
-                : (Holes.Count < minCount) || ((maxCount >= 0) && (Holes.Count > maxCount));
+                ? (count > minCount) && ((count < maxCount) || (maxCount < 0))
+                : (count < minCount) || ((maxCount >= 0) && (count > maxCount));
             if (ret)
             {
                 IsEnabled = false;
@@ -545,7 +546,7 @@ namespace Belsarel.VI.Core.Data
         public Contour Clone()
         {
             // PointsBoundingBox is not copied. The constructor recomputes it from the cloned
-            // points. LineSlope is not copied and stays null in the clone.
+            // points.
             return new Contour(Points?.Clone(), Holes?.Clone())
             {
                 BoundingBox = BoundingBox?.Clone(),
@@ -558,6 +559,7 @@ namespace Belsarel.VI.Core.Data
                 LineLength = LineLength?.Clone(),
                 Polygon = Polygon?.Clone(),
                 FarthestDistancePointPair = FarthestDistancePointPair?.Clone(),
+                LineSlope = LineSlope?.Clone(),
                 IsEnabled = IsEnabled,
                 Id = Id,
             };

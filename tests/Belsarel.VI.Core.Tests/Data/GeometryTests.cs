@@ -85,8 +85,10 @@ namespace Belsarel.VI.Core.Tests.Data
             Assert.Equal(0, line.GetVectorAngle());
 
             var circle = new Circle(new PointD(1, 1), 2);
+            var circleCopy = circle.Clone();
             circle.Shift(1, 2);
             Assert.Equal((2.0, 3.0), (circle.CenterPoint.X, circle.CenterPoint.Y));
+            Assert.Equal((1.0, 1.0), (circleCopy.CenterPoint.X, circleCopy.CenterPoint.Y));
 
             var ellipse = new Ellipse(new PointD(5, 5), new LineLength(2, new PointD(4, 5), new PointD(6, 5)), new LineLength(4, new PointD(5, 3), new PointD(5, 7)), 0);
             var copy = ellipse.Clone();

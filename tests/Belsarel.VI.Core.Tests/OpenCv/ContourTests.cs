@@ -97,7 +97,11 @@ namespace Belsarel.VI.Core.Tests.OpenCv
             Assert.True(contour.LineSlope.Slope < 2 || contour.LineSlope.Slope > 178);
             contour.CheckLineLength(40, 60, false);
             contour.CheckLineMinWidth(4, 7, false);
+            // Found without the tree, the bar has no Holes: it counts as none.
+            contour.CheckHoles(0, 0, false);
+            contour.CalculateArea(true);
             Assert.True(contour.IsEnabled);
+            Assert.True(contour.Area > 200);
 
             using var square = ImageFactory.Box(60, 60, 10, 10, 30, 30);
             var squareContour = Assert.Single(square.CreateContours(false));

@@ -61,7 +61,8 @@ namespace Belsarel.VI.Core.Tests.OpenCv
             classifier.CalculateCount(scoreMap);
             classifier.CalculateArea(scoreMap);
             Assert.Equal((2, 25 + 40, "unknown"), (classifier.Count, classifier.Area, classifier.ResultClassName));
-            Assert.Equal(2, classifier.Clone().Count);
+            var clone = classifier.Clone();
+            Assert.Equal((2, "unknown"), (clone.Count, clone.ResultClassName));
         }
 
         static OpenCvImage Shape()
