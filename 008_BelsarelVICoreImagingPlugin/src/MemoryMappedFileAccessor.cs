@@ -175,11 +175,15 @@ namespace Belsarel.VI.Core.Imaging.Plugin
         }
 
         /// <summary>
-        /// Waits at most the timeout given to the constructor, in milliseconds.
+        /// Waits at most the timeout given to the constructor, in milliseconds, then throws
+        /// without touching the block.
         /// </summary>
         private void Lock()
         {
-            _semaphore.WaitOne(_timeout);
+            if (!_semaphore.WaitOne(_timeout))
+            {
+                throw new TimeoutException(@"Timed out waiting for MemoryMappedFileAccessor");
+            }
         }
 
         private void Release()

@@ -136,8 +136,8 @@ namespace Belsarel.VI.Core.Imaging.Plugin
             // waits up to 10 s for its semaphore.
             _configAccessor = new MemoryMappedFileAccessor(communicationName, timeout);
             _dataAccessor = new MemoryMappedFileAccessor(name, timeout);
-            // If a signal semaphore cannot be opened, the error is only logged and the field stays
-            // null. The loop then neither waits nor releases on it.
+            // The signal semaphores must exist; if one cannot be opened, the error is logged and
+            // the communicator is not made.
             try
             {
                 _serverSemaphore = Semaphore.OpenExisting(communicationName + AreaCamera.PluginAreaCameraManager.RequestSemaphoreName);
@@ -146,6 +146,7 @@ namespace Belsarel.VI.Core.Imaging.Plugin
             catch (Exception e)
             {
                 LogManager.Logger.Error(@"Cannot open semaphore", e);
+                throw;
             }
         }
 

@@ -102,7 +102,11 @@ namespace Belsarel.VI.Core.Imaging.Plugin.AreaCamera
         {
             try
             {
-                PerformTaskRequest(RequestTerminateID);
+                // Only a running helper is asked to terminate; otherwise no one would answer.
+                if (imagingApplicationProcess?.HasExited == false)
+                {
+                    PerformTaskRequest(RequestTerminateID);
+                }
             }
             catch (Exception exception)
             {
@@ -195,7 +199,10 @@ namespace Belsarel.VI.Core.Imaging.Plugin.AreaCamera
                 imagingApplicationProcess.StartInfo.UseShellExecute = false;
                 imagingApplicationProcess.StartInfo.FileName = Config.ApplicationPath;
                 imagingApplicationProcess.StartInfo.CreateNoWindow = true;
-                imagingApplicationProcess.StartInfo.Arguments = $"{Config.ImageName} {Config.CommunicationName} {AppDataDirectory} {Process.GetCurrentProcess().Id}";
+                foreach (var argument in new[] { Config.ImageName, Config.CommunicationName, AppDataDirectory, Process.GetCurrentProcess().Id.ToString() })
+                {
+                    imagingApplicationProcess.StartInfo.ArgumentList.Add(argument);
+                }
                 if (!imagingApplicationProcess.Start())
                 {
                     throw new Exception("撮影アプリケーション起動処理失敗");

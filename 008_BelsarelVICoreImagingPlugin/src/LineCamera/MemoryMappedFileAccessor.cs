@@ -135,9 +135,11 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera {
         }
 
         /// <summary>
-        /// Waits at most _timeOut milliseconds.
+        /// Waits at most _timeOut milliseconds, then throws without touching the block.
         /// </summary>
-        private void Lock() => _waitHandle?.WaitOne(_timeOut);
+        private void Lock() {
+            if (_waitHandle?.WaitOne(_timeOut) == false) throw new TimeoutException("MemoryMappedFile lock timed out");
+        }
 
         private void UnLock() => _waitHandle?.Release();
 

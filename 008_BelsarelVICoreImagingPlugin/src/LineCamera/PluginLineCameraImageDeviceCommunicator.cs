@@ -104,8 +104,7 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera
                 _commu.Open(name, timeout);
 
                 // The names must match semaphores already created by the host. OpenExisting throws
-                // if one is missing; the error is logged, and any semaphore not yet opened stays
-                // null.
+                // if one is missing; the error is logged and the communicator is not made.
                 _requestIdSemaphore = Semaphore.OpenExisting(name + PluginLineCameraManager.RequestSemaphoreName);
                 _responseIdSemaphore = Semaphore.OpenExisting(name + PluginLineCameraManager.ResponseSemaphoreName);
                 _errorCodeSemaphore = Semaphore.OpenExisting(name + PluginLineCameraManager.ReadSemaphoreName);
@@ -114,6 +113,7 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera
             catch (Exception e)
             {
                 LogManager.Logger.Error("共有メモリオブジェクトの初期化エラー", e);
+                throw;
             }
         }
 
@@ -157,8 +157,16 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera
                 }
 
                 // The tasks must finish before their token source is disposed and replaced;
-                // otherwise a running loop could observe a disposed token.
-                await _captureImageTask;
+                // otherwise a running loop could observe a disposed token. A run that failed is
+                // logged here and still cleared, so the next run can start.
+                try
+                {
+                    await _captureImageTask;
+                }
+                catch (Exception e)
+                {
+                    LogManager.Logger.Error("キャプチャ画像の作成処理の異常終了", e);
+                }
 
                 _captureImageTask = null;
                 _imageBufferCancellationTokenSource?.Dispose();

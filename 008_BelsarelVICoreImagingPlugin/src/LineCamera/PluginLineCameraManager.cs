@@ -344,6 +344,10 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera
                         if (token.IsCancellationRequested)
                             return null;
 
+                        // A reader that ended without being cancelled has failed.
+                        if (_readImageTask?.IsCompleted == true)
+                            throw new Exception(@"画像読み取りタスクが異常終了しました。");
+
                         if ((DateTime.Now - beginTime).TotalMilliseconds > CaptureTimeOut)
                         {
                             // 指定時間が止まらなかったらエラー
@@ -523,9 +527,11 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera
                 _process.StartInfo.FileName = _config.ApplicationPath;
                 _process.StartInfo.CreateNoWindow = true;
                 // The capture program gets the shared memory name, the settings directory and this
-                // process id as space-separated arguments, so a directory path with spaces splits
-                // into several arguments.
-                _process.StartInfo.Arguments = _sharedMemoryManager.Name + " " + _appDataDirectory + " " + Process.GetCurrentProcess().Id;
+                // process id as three arguments, whatever spaces they hold.
+                foreach (var argument in new[] { _sharedMemoryManager.Name, _appDataDirectory, Process.GetCurrentProcess().Id.ToString() })
+                {
+                    _process.StartInfo.ArgumentList.Add(argument);
+                }
                 if (!_process.Start())
                 {
                     throw new Exception();
@@ -691,11 +697,9 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera
 
                                 // 1回の読み取り
                                 var img = ReadLinearImage(readBufferIndex);
-                                // The write slot is not released for an empty frame and the buffer
-                                // index does not advance, so after three such frames the capture
-                                // program has no free slot.
-                                if (img == null) continue;
-                                _captureHistoryBuffer.Enqueue(img);
+                                // An empty frame is not queued, but its slot is released and the
+                                // buffer index advances like any other.
+                                if (img != null) _captureHistoryBuffer.Enqueue(img);
                                 // Cycles 0, 1, 2 to match the three shared image buffers the
                                 // capture program fills in turn.
                                 readBufferIndex = (readBufferIndex + 1) % 3;
@@ -721,7 +725,7 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera
                             ex, false);
                         DisposeCaptureHistoryBuffer();
                         // Rethrown into the outer catch, which only logs; the task ends and
-                        // Capture then times out with null.
+                        // Capture then reports the failure.
                         throw;
                     }
                 }, cancellationToken);
@@ -761,13 +765,14 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera
                     _requestSemaphore.Release();
                 }
 
-                // On timeout only a warning is logged and the response memory is read anyway, so
-                // the value may still come from an earlier request.
+                // On timeout the request fails; the response memory would still hold an earlier
+                // answer.
                 if (!this._responseSemaphore.WaitOne(TimeOut))
                 {
                     // タイムアウト
                     LogManager.Logger.Warning(
                         $@"セマフォResponse呼び出しがタイムアウトしました。", null);
+                    throw new TimeoutException(@"セマフォResponse呼び出しがタイムアウトしました。");
                 }
 
                 int[] responseArray = new int[ResponseLength];
@@ -889,6 +894,8 @@ namespace Belsarel.VI.Core.Imaging.Plugin.LineCamera
             // disposed.
             StopCapturing();
             DisposeCaptureHistoryBuffer();
+            _requestSemaphore?.Dispose();
+            _responseSemaphore?.Dispose();
             _readSemaphore?.Dispose();
             _writeSemaphore?.Dispose();
             _sharedMemoryManager?.Dispose();

@@ -89,6 +89,11 @@ namespace Belsarel.VI.Core.Tests.Plugin
             device.FinishContinuousCapture();
             device.StopCapturing();
             Assert.Equal(0, device.GetProcessMemoryBytes());
+
+            // A manager that never started its helper is disposed at once, asking no one to end.
+            var watch = Stopwatch.StartNew();
+            new Belsarel.VI.Core.Imaging.Plugin.AreaCamera.PluginAreaCameraManager(new PluginImagingDeviceConfig(Programs.UniqueName("idle")), Path.GetTempPath()).Dispose();
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), watch.Elapsed.ToString());
         }
 
         [Fact]

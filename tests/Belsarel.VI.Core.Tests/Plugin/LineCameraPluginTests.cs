@@ -53,6 +53,8 @@ namespace Belsarel.VI.Core.Tests.Plugin
                 {
                     device.StartCapturing();
                     Assert.True(device.HasCameraConfig);
+                    // The plugin got the settings folder whole: its logger made its folder there.
+                    Assert.True(Directory.Exists(Path.Combine(appData, "Log")));
                     AssertConsecutive(Frames(device, 2, 80));
                     device.StopCapturing();
                 }
@@ -124,6 +126,15 @@ namespace Belsarel.VI.Core.Tests.Plugin
                 Assert.Null(device.Capture());
                 using (var third = device.Capture()) Assert.Equal(3, FrameNumber(third, 30));
                 device.StopCapturing();
+
+                // In a continuous run the timeout ends the run; the next run still serves frames.
+                using var infinite = Device(new PluginLineInfinityCaptureModeConfig("127.0.0.1", 30, 0), appData);
+                infinite.StartCapturing();
+                using (var first = infinite.Capture()) Assert.Equal(1, FrameNumber(first, 30));
+                Assert.Null(infinite.Capture());
+                infinite.FinishContinuousCapture();
+                using (var next = infinite.Capture()) Assert.True(FrameNumber(next, 30) > 2);
+                infinite.StopCapturing();
             }
             finally
             {

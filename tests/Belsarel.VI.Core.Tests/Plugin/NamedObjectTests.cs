@@ -26,6 +26,22 @@ namespace Belsarel.VI.Core.Tests.Plugin
         }
 
         [Fact]
+        public void AnAccessWhileAnotherHoldsTheBlockTimesOutAndTouchesNothing()
+        {
+            string name = Programs.UniqueName("held");
+            using var area = new MemoryMappedFileAccessor(name, 16, 200);
+            using var line = new Belsarel.VI.Core.Imaging.Plugin.LineCamera.MemoryMappedFileAccessor(name + "Line", 16, 200);
+            foreach (var (block, write) in new (string, Action)[] { (name, () => area.Write(new[] { 1 }, 1)), (name + "Line", () => line.Write(new[] { 1 }, 1)) })
+            {
+                using var other = (IDisposable)SemaphoreType.GetMethod("OpenExisting", new[] { typeof(string) })!.Invoke(null, new object[] { block + "Semaphore" })!;
+                Assert.True((bool)SemaphoreType.GetMethod("WaitOne", new[] { typeof(int) })!.Invoke(other, new object[] { 0 })!);
+                Assert.Throws<TimeoutException>(write);
+                // The holder's release is the only one: the count goes back to its maximum of one.
+                SemaphoreType.GetMethod("Release", Type.EmptyTypes)!.Invoke(other, null);
+            }
+        }
+
+        [Fact]
         public void ObjectsOfACreatorThatEndedWithoutDisposingStartAfresh()
         {
             string name = Programs.UniqueName("orphan");

@@ -43,7 +43,8 @@ namespace Belsarel.VI.Core.Tests.Plugin
 
         public static string TempFolder()
         {
-            var path = Path.Combine(Path.GetTempPath(), "belsarel-test-" + Guid.NewGuid().ToString("N"));
+            // With a space, as in ordinary user folders.
+            var path = Path.Combine(Path.GetTempPath(), "belsarel test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(path);
             return path;
         }

@@ -35,6 +35,8 @@ namespace Belsarel.VI.Core.Tests.Plugin
             var config = new PluginImagingDeviceConfig(Programs.UniqueName("sentech")) { ApplicationPath = plugin };
             using var device = new PluginImagingDevice(config, appData);
             device.StartCapturing();
+            // The plugin got the settings folder whole: its logger made its folder there.
+            Assert.True(Directory.Exists(Path.Combine(appData, "log.txt")));
             var ids = Enumerable.Range(0, count).Select(_ =>
             {
                 using var frame = device.Capture();
