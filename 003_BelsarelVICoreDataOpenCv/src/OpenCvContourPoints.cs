@@ -1355,8 +1355,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 // 最小と最大の座標を取得する
                 channels = contourPoints!.Split();
 
-                // Only the maxima are used. Channel 0 gives the image width and channel 1 the
-                // height, so the canvas starts at the origin.
+                // Only the maxima are used. Channel 0 gives the last column and channel 1 the last
+                // row, so the canvas starts at the origin and is one larger than each.
                 var maxValues = new double[channels.Length];
 
                 for (int i = 0; i < channels.Length; i++)
@@ -1365,8 +1365,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 }
 
                 // 描画情報格納
-                var width = (int)maxValues[0];
-                image = new Mat(((int)maxValues[1]), width, MatType.CV_8UC1, Scalar.All(0));
+                var width = (int)maxValues[0] + 1;
+                image = new Mat(((int)maxValues[1]) + 1, width, MatType.CV_8UC1, Scalar.All(0));
                 // Thickness -1 fills the interior, and contour index -1 draws every contour in the
                 // list.
                 image.DrawContours(new List<Mat> { contourPoints }, -1, Scalar.White, -1, LineTypes.Link8, null, int.MaxValue, null);

@@ -254,7 +254,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
 
             // Filters below replace mat with a new result and dispose the old one in finally; if
-            // the filter throws, mat still refers to the old Mat when it is disposed.
+            // the filter throws, mat still refers to the old Mat, which is then kept.
             Mat prevMat = null;
             try
             {
@@ -268,7 +268,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                prevMat?.Dispose();
+                if (!ReferenceEquals(prevMat, mat)) prevMat?.Dispose();
             }
         }
 
@@ -292,7 +292,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                prevMat?.Dispose();
+                if (!ReferenceEquals(prevMat, mat)) prevMat?.Dispose();
             }
         }
 
@@ -316,7 +316,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                prevMat?.Dispose();
+                if (!ReferenceEquals(prevMat, mat)) prevMat?.Dispose();
             }
         }
 
@@ -326,7 +326,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             try
             {
                 prevMat = mat;
-                this.mat = mat.BilateralFilter(d, sigmaSpace, sigmaColor);
+                this.mat = mat.BilateralFilter(d, sigmaColor, sigmaSpace);
             }
             catch (Exception e)
             {
@@ -335,7 +335,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                prevMat?.Dispose();
+                if (!ReferenceEquals(prevMat, mat)) prevMat?.Dispose();
             }
         }
 
@@ -366,7 +366,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                prevMat?.Dispose();
+                if (!ReferenceEquals(prevMat, mat)) prevMat?.Dispose();
             }
         }
 
@@ -385,7 +385,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                prevMat?.Dispose();
+                if (!ReferenceEquals(prevMat, mat)) prevMat?.Dispose();
             }
         }
 
@@ -404,7 +404,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                prevMat?.Dispose();
+                if (!ReferenceEquals(prevMat, mat)) prevMat?.Dispose();
             }
         }
 
@@ -521,7 +521,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                prevMat?.Dispose();
+                if (!ReferenceEquals(prevMat, mat)) prevMat?.Dispose();
             }
         }
 
@@ -542,7 +542,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                prevMat?.Dispose();
+                if (!ReferenceEquals(prevMat, mat)) prevMat?.Dispose();
             }
         }
 

@@ -173,7 +173,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
 
             // The previous Mat is kept in bk so it can be released once mat refers to the filtered
-            // result. The same pattern is used by the other in-place filters.
+            // result; if the filter throws, mat still refers to it and it is kept. The same pattern
+            // is used by the other in-place filters.
             Mat bk = null;
             try
             {
@@ -187,7 +188,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                bk?.Dispose();
+                if (!ReferenceEquals(bk, mat)) bk?.Dispose();
             }
         }
 
@@ -212,7 +213,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                bk?.Dispose();
+                if (!ReferenceEquals(bk, mat)) bk?.Dispose();
             }
         }
 
@@ -236,7 +237,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                bk?.Dispose();
+                if (!ReferenceEquals(bk, mat)) bk?.Dispose();
             }
         }
 
@@ -246,7 +247,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             try
             {
                 bk = mat;
-                mat = mat.BilateralFilter(d, sigmaSpace, sigmaColor, BorderTypes.Default);
+                mat = mat.BilateralFilter(d, sigmaColor, sigmaSpace, BorderTypes.Default);
             }
             catch (Exception ex)
             {
@@ -255,7 +256,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                bk?.Dispose();
+                if (!ReferenceEquals(bk, mat)) bk?.Dispose();
             }
         }
 
@@ -285,7 +286,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                bk?.Dispose();
+                if (!ReferenceEquals(bk, mat)) bk?.Dispose();
             }
         }
 
@@ -306,7 +307,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                bk?.Dispose();
+                if (!ReferenceEquals(bk, mat)) bk?.Dispose();
             }
         }
 
@@ -326,7 +327,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                bk?.Dispose();
+                if (!ReferenceEquals(bk, mat)) bk?.Dispose();
             }
         }
 
@@ -436,7 +437,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                bk?.Dispose();
+                if (!ReferenceEquals(bk, mat)) bk?.Dispose();
             }
         }
 
@@ -457,7 +458,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
             }
             finally
             {
-                bk?.Dispose();
+                if (!ReferenceEquals(bk, mat)) bk?.Dispose();
             }
         }
 
@@ -512,7 +513,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                             // This seed blob stands in for the area before the first blob so the
                             // first gap is measured from it. The loop relies on the blobs arriving
                             // in left-to-right order.
-                            IBlob last = new Blob { Area = 0, Rect = new Rectangle(0, 0, firstBlob.Left - 1, firstBlob.Height), Threshold = 0.5 };
+                            IBlob last = new Blob { Area = 0, Rect = new Rectangle(0, 0, 0, firstBlob.Height), Threshold = 0.5 };
                             foreach (var blob in blobs)
                             {
                                 if (blob.Left != 0)

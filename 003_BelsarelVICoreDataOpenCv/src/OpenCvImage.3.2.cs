@@ -759,6 +759,10 @@ namespace Belsarel.VI.Core.Data.OpenCv
                     {
                         return ColorConversionCodes.GRAY2BGR;
                     }
+                    else if (imageChannels == 4)
+                    {
+                        return ColorConversionCodes.BGRA2BGR;
+                    }
                     break;
                 case 4:
                     if (imageChannels == 1)
@@ -946,7 +950,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
                             {
                                 //filter all labels except the one of the matching component
                                 temp.FilterByLabel(original.mat, tempMat, blobIndex);
-                                ((OpenCvImage)result).mat[new DrawingRect(blob.Left + b.Left, blob.Top + b.Top, tempMat.Width, tempMat.Height)] = tempMat;
+                                // tempMat has the crop's size, so it goes back at the crop's corner.
+                                ((OpenCvImage)result).mat[new DrawingRect(blob.Left, blob.Top, tempMat.Width, tempMat.Height)] = tempMat;
                                 break;
                             }
                         }
@@ -996,8 +1001,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
                                     {
                                         // The components are ORed into the shared result, so
                                         // overlapping blobs add to each other instead of
-                                        // overwriting.
-                                        result.BitwiseORIntersected(tempOriginal, blob.Left + b.Left, blob.Top + b.Top);
+                                        // overwriting; each has its crop's size and corner.
+                                        result.BitwiseORIntersected(tempOriginal, blob.Left, blob.Top);
                                         break;
                                     }
                                 }

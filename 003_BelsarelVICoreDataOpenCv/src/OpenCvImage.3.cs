@@ -77,7 +77,10 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 else
                   width = num1 * clahe2.Width / clahe2.Height;
                 clahe2.Resize(width, height);
-                xs1.Resize(clahe2.Width, clahe2.Height);
+                // The caller's mask is left as it is; a resized copy is used instead.
+                xs1 = (OpenCvImage)xs1.CreateResizedImage(clahe2.Width, clahe2.Height);
+                convertedImage?.Dispose();
+                convertedImage = xs1;
                 obj?.Resize(clahe2.Width, clahe2.Height);
                 flag = true;
               }
@@ -367,8 +370,10 @@ namespace Belsarel.VI.Core.Data.OpenCv
     private Mat RotateMat90(Mat srcMat, bool isRight)
     {
       Mat dstMat = new Mat();
-      int num = Math.Max(srcMat.Cols, srcMat.Rows);
-      Mat warpMat = Cv2.GetRotationMatrix2D(new OpenCvSharp.Point2f((float) (num / 2), (float) (num / 2)), 90.0, 1.0);
+      // The pivot lies on the diagonal at half the last column index, so column 0 lands on the
+      // last row and row 0 on column 0, whatever the shape.
+      float num = (srcMat.Cols - 1) * 0.5f;
+      Mat warpMat = Cv2.GetRotationMatrix2D(new OpenCvSharp.Point2f(num, num), 90.0, 1.0);
       try
       {
         // The output size swaps width and height.
@@ -624,6 +629,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
             Cv2.CvtColor(pastMat, pastMat, ColorConversionCodes.GRAY2BGRA);
           else if (this.ChannelNum == 4 && syncImage.ChannelNum == 3)
             Cv2.CvtColor(pastMat, pastMat, ColorConversionCodes.BGR2BGRA);
+          else if (this.ChannelNum == 3 && syncImage.ChannelNum == 4)
+            Cv2.CvtColor(pastMat, pastMat, ColorConversionCodes.BGRA2BGR);
           else if (this.ChannelNum == 1 && syncImage.ChannelNum == 3)
             Cv2.CvtColor(pastMat, pastMat, ColorConversionCodes.BGR2GRAY);
           else if (this.ChannelNum == 1 && syncImage.ChannelNum == 4)

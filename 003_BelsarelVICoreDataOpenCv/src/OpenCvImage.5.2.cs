@@ -1041,7 +1041,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
 		/// <returns></returns>
 		public override IImage CreateHeatmapImage(double threshold, bool addMask, out IList<IBlob> blobs)
 		{
-			if (threshold > 1 && threshold < 0)
+			if (threshold > 1 || threshold < 0)
 			{
 				throw new ArgumentOutOfRangeException(nameof(threshold));
 			}

@@ -192,9 +192,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 case BorderType.Transparent:
                     return BorderTypes.Transparent;
                 case BorderType.Default:
-                    // BorderType.Default maps to BorderTypes.Isolated, not to OpenCV's default
-                    // border type.
-                    return BorderTypes.Isolated;
+                    return BorderTypes.Default;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(borderType), borderType, null);
             }
@@ -893,9 +891,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
         /// <returns>バイト配列。</returns>
         public override byte[] ToDataBytes()
         {
-            // Total counts pixels, not channels. For multichannel images, the buffer holds only
-            // the first Total bytes of the data.
-            var bytes = new byte[this.mat.Total()];
+            // Total counts pixels, so it is multiplied by the channel count to hold every byte.
+            var bytes = new byte[this.mat.Total() * this.mat.Channels()];
             switch (this.mat.Depth())
             {
                 case MatType.CV_8U:
@@ -912,7 +909,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
                     var range = max - min;
                     // The values are stretched so that min maps to 0 and max to 255. For example,
                     // a range of 1000 to 3000 gives alpha = 0.1275 and beta = -127.5.
-                    var alpha = 255 / range;
+                    // A uniform image (range 0) maps to 0.
+                    var alpha = range == 0 ? 0 : 255 / range;
                     var beta = -min * alpha;
                     var convert = new Mat();
                     this.mat.ConvertTo(convert, MatType.CV_8U, alpha, beta);
@@ -944,7 +942,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 {
                     this.mat.MinMaxLoc(out double min, out double max);
                     var range = max - min;
-                    var alpha = 255 / range;
+                    // A uniform image (range 0) maps to 0.
+                    var alpha = range == 0 ? 0 : 255 / range;
                     var beta = -min * alpha;
                     // The conversion is written back into the same Mat, so this image's depth
                     // changes to 8-bit unsigned in place.
@@ -1032,8 +1031,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 using var mean = new Mat();
                 using var dispersion = new Mat();
                 this.mat.MeanStdDev(mean, dispersion, maskImpl);
-                // The standard deviation of each channel is averaged, so this returns a deviation
-                // rather than its square.
+                // The standard deviation of each channel is squared, and the variances averaged.
+                Cv2.Pow(dispersion, 2, dispersion);
                 var variance = dispersion.Mean();
                 return variance[0];
             }

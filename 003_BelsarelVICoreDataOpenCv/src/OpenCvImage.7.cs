@@ -588,9 +588,9 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 }
 
                 // Each crop, or each whole image when its box list is null or empty, counts as one
-                // part, so 3 crops from one file plus 1 whole file give 4 parts and a weight of
-                // 0.25 each.
-                double partWeight = 1 / (double)cropedImageCount;
+                // part. The n-th part is blended in at weight 1/n, so 3 crops from one file plus 1
+                // whole file give 4 parts and a weight of 0.25 each in the result.
+                var addedParts = 1;
                 bool bFirst = true;
                 var item2 = imagesFilePath.First();
                 using (var img = new OpenCvImage(item2.Key))
@@ -609,9 +609,8 @@ namespace Belsarel.VI.Core.Data.OpenCv
                                 if (addImage?.Width == roiImg.Width && addImage?.Height == roiImg.Height &&
                                     addImage.ChannelNum == roiImg.ChannelNum)
                                 {
-                                    // The first crop is added with weight 1 while every later one
-                                    // uses partWeight, so the first crop carries more weight in
-                                    // the sum than each of the others.
+                                    // The first crop is added with weight 1 and every later one
+                                    // at 1 over its number, so all parts weigh the same.
                                     if (bFirst)
                                     {
                                         addImage?.AddWeighted(roiImg, 1);
@@ -619,7 +618,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                                     }
                                     else
                                     {
-                                        addImage?.AddWeighted(roiImg, partWeight);
+                                        addImage?.AddWeighted(roiImg, 1.0 / ++addedParts);
                                     }
                                 }
                                 else
@@ -637,7 +636,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                                         }
                                         else
                                         {
-                                            addImage?.AddWeighted(targetImg, partWeight);
+                                            addImage?.AddWeighted(targetImg, 1.0 / ++addedParts);
                                         }
                                     }
                                 }
@@ -655,7 +654,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                 }
 
                 // The first entry was handled above, so the loop starts at the second entry and
-                // adds every part at partWeight.
+                // adds every part at 1 over its number.
                 foreach (var item in imagesFilePath.Skip(1))
                 {
                     using (var img = new OpenCvImage(item.Key))
@@ -669,13 +668,13 @@ namespace Belsarel.VI.Core.Data.OpenCv
                                     if (addImage?.Width == roiImg.Width && addImage?.Height == roiImg.Height &&
                                         addImage.ChannelNum == roiImg.ChannelNum)
                                     {
-                                        addImage?.AddWeighted(roiImg, partWeight);
+                                        addImage?.AddWeighted(roiImg, 1.0 / ++addedParts);
                                     }
                                     else
                                     {
                                         using (var targetImg = addImage?.CreateSameShapeImage(roiImg) as OpenCvImage)
                                         {
-                                            addImage?.AddWeighted(targetImg, partWeight);
+                                            addImage?.AddWeighted(targetImg, 1.0 / ++addedParts);
                                         }
                                     }
                                 }
@@ -686,13 +685,13 @@ namespace Belsarel.VI.Core.Data.OpenCv
                             if (addImage?.Width == img.Width && addImage?.Height == img.Height &&
                                 addImage.ChannelNum == img.ChannelNum)
                             {
-                                addImage?.AddWeighted(img, partWeight);
+                                addImage?.AddWeighted(img, 1.0 / ++addedParts);
                             }
                             else
                             {
                                 using (var targetImg = addImage?.CreateSameShapeImage(img) as OpenCvImage)
                                 {
-                                    addImage?.AddWeighted(targetImg, partWeight);
+                                    addImage?.AddWeighted(targetImg, 1.0 / ++addedParts);
                                 }
                             }
                         }

@@ -582,10 +582,9 @@ namespace Belsarel.VI.Core.Data.OpenCv
                     }
                 }
 
-                // alpha is 1 / count. For example, files with 3 boxes and 1 box plus one file with
-                // no boxes give count 5 and alpha 0.2. The first sample goes in with weight 1.0
-                // and every later sample with alpha.
-                double alpha = 1.0 / count;
+                // The n-th sample goes in with weight 1 / n, so with files with 3 boxes and 1 box
+                // plus one file with no boxes each of the 5 samples weighs 0.2 in the mean.
+                var added = 1;
                 bool isFirst = true;
                 // The first entry in the dictionary's enumeration order fixes the shape of the
                 // mean. It is also the only entry whose first sample gets weight 1.0.
@@ -615,7 +614,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                                     }
                                     else
                                     {
-                                        meanImageTemp.AddWeighted(subImage, alpha);
+                                        meanImageTemp.AddWeighted(subImage, 1.0 / ++added);
                                     }
                                 }
                                 else
@@ -629,7 +628,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
                                         }
                                         else
                                         {
-                                            meanImageTemp.AddWeighted(tempVec, alpha);
+                                            meanImageTemp.AddWeighted(tempVec, 1.0 / ++added);
                                         }
                                     }
                                 }
@@ -659,13 +658,13 @@ namespace Belsarel.VI.Core.Data.OpenCv
                                     if (meanImageTemp.Width == subImage.Width && meanImageTemp.Height == subImage.Height &&
                                         meanImageTemp.ChannelNum == subImage.ChannelNum)
                                     {
-                                        meanImageTemp.AddWeighted(subImage, alpha);
+                                        meanImageTemp.AddWeighted(subImage, 1.0 / ++added);
                                     }
                                     else
                                     {
                                         using (var tempVec = meanImageTemp.CreateSameShapeImage(subImage) as OpenCvImage)
                                         {
-                                            meanImageTemp.AddWeighted(tempVec, alpha);
+                                            meanImageTemp.AddWeighted(tempVec, 1.0 / ++added);
                                         }
                                     }
                                 }
@@ -676,13 +675,13 @@ namespace Belsarel.VI.Core.Data.OpenCv
                             if (meanImageTemp.Width == image.Width && meanImageTemp.Height == image.Height &&
                                 meanImageTemp.ChannelNum == image.ChannelNum)
                             {
-                                meanImageTemp.AddWeighted(image, alpha);
+                                meanImageTemp.AddWeighted(image, 1.0 / ++added);
                             }
                             else
                             {
                                 using (var tempVec = meanImageTemp.CreateSameShapeImage(image) as OpenCvImage)
                                 {
-                                    meanImageTemp.AddWeighted(tempVec, alpha);
+                                    meanImageTemp.AddWeighted(tempVec, 1.0 / ++added);
                                 }
                             }
                         }

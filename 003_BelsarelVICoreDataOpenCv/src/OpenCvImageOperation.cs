@@ -318,9 +318,9 @@ namespace Belsarel.VI.Core.Data.OpenCv
                         var blobMat = new Mat();
                         labelsEx.FilterByLabel(indexImage.mat, blobMat, index);
                         var blobImage = new OpenCvImage(blobMat);
-                        // b is positioned relative to the crop, so the blob's own top-left corner
-                        // is added back to get image coordinates.
-                        imageResult.PasteImage(blobImage, blob.Left + b.Left, blob.Top + b.Top);
+                        // blobImage has the crop's size, so it goes back at the crop's top-left
+                        // corner.
+                        imageResult.PasteImage(blobImage, blob.Left, blob.Top);
                         blobMat?.Dispose();
                         blobImage.Dispose();
                         break;

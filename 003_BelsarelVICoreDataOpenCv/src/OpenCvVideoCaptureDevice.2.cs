@@ -40,7 +40,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
 
         public IImage Capture()
         {
-            Mat mat = new Mat();
+            using Mat mat = new Mat();
             if (!videoCapture.Read(mat))
             {
                 LogManager.Logger.Warning("Frame(OpenCvImage)가 null입니다.", null);

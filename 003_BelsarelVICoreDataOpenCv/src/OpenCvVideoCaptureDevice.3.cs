@@ -94,7 +94,7 @@ namespace Belsarel.VI.Core.Data.OpenCv
         {
             // Read fills this Mat, and returns false when no frame could be grabbed. Callers must
             // handle a null result in that case.
-            Mat capture = new Mat();
+            using Mat capture = new Mat();
             if (!this.videoCapture.Read(capture))
             {
                 LogManager.Logger.Warning("视频捕获设备无法捕获到图像数据", null);

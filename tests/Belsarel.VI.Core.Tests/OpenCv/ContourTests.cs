@@ -132,6 +132,8 @@ namespace Belsarel.VI.Core.Tests.OpenCv
             var line = points.FitLine2D();
             Assert.Equal(1, Math.Sqrt(line.Vx * line.Vx + line.Vy * line.Vy), 6);
             Assert.Equal(corners.Count, points.ToPoints().Count);
+            // The filled square reaches its last row and column.
+            using (var drawn = points.CreateDrawImage()) Assert.Equal((11, 11, 121), (drawn.Width, drawn.Height, drawn.CountNonZero()));
 
             var ellipsePoints = Enumerable.Range(0, 36).Select(i => new PointD(50 + 30 * Math.Cos(i * Math.PI / 18), 50 + 10 * Math.Sin(i * Math.PI / 18))).ToList();
             using var ellipse = new OpenCvContourPoints(ellipsePoints);

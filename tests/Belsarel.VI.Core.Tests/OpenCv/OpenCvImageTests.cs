@@ -18,6 +18,7 @@ namespace Belsarel.VI.Core.Tests.OpenCv
         {
             using var color = Make(6, 4, 3, (x, y, c) => (byte)(x * 40 + c * 10 + y));
             Assert.Equal((6, 4, 3, 1, 72), (color.Width, color.Height, color.ChannelNum, color.ElemSize1, color.DataSize));
+            Assert.Equal(At(color, 5, 3, 2), color.ToDataBytes()[71]);
             string dir = Path.Combine(Path.GetTempPath(), "img-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             try
@@ -33,6 +34,16 @@ namespace Belsarel.VI.Core.Tests.OpenCv
                 using var jpeg = new OpenCvImage(color.ToBytes(".jpg", 95));
                 Assert.Equal((6, 4), (jpeg.Width, jpeg.Height));
                 Assert.NotEmpty(color.ToBytes(".webp"));
+
+                // Three whole images weigh the same in their mean.
+                var files = new Dictionary<string, IReadOnlyList<IBoundingBox>>();
+                foreach (var value in new byte[] { 30, 60, 90 })
+                {
+                    string file = Path.Combine(dir, value + ".png");
+                    using (var flat = Gray(4, 4, (x, y) => value)) flat.SaveImage(file);
+                    files.Add(file, null);
+                }
+                using (var mean = OpenCvImage.CreateMeanImage(files)) Assert.Equal(60, At(mean, 1, 1));
             }
             finally { Directory.Delete(dir, true); }
 
@@ -129,12 +140,16 @@ namespace Belsarel.VI.Core.Tests.OpenCv
             using var noisy = Gray(9, 9, (x, y) => (byte)(x == 4 && y == 4 ? 255 : 100));
             var median = (OpenCvImage)noisy.Clone(); median.MedianFilter(3);
             Assert.Equal(100, At(median, 4, 4));
+            // A kernel OpenCV refuses leaves the image as it was.
+            Assert.ThrowsAny<Exception>(() => median.MedianFilter(4));
+            Assert.Equal(100, At(median, 4, 4));
             var blur = (OpenCvImage)noisy.Clone(); blur.Blur(3);
             Assert.Equal(Math.Round((255 + 8 * 100) / 9.0), At(blur, 4, 4), 0);
             var gauss = (OpenCvImage)noisy.Clone(); gauss.GaussianFilter(3, 1);
             Assert.InRange(At(gauss, 4, 4), 101, 254);
-            var bilateral = (OpenCvImage)noisy.Clone(); bilateral.BilateralFilter(5, 10, 10);
-            Assert.Equal(100, At(bilateral, 0, 0));
+            // A wide space sigma with a narrow colour sigma keeps the spike out of its neighbours.
+            var bilateral = (OpenCvImage)noisy.Clone(); bilateral.BilateralFilter(5, sigmaSpace: 100, sigmaColor: 1);
+            Assert.Equal((100, 100), (At(bilateral, 0, 0), At(bilateral, 3, 4)));
             var unsharp = (OpenCvImage)noisy.Clone(); unsharp.UnSharpMaskingFilter(2);
             Assert.Equal(100, At(unsharp, 0, 0));
 
@@ -217,11 +232,19 @@ namespace Belsarel.VI.Core.Tests.OpenCv
             var bordered = (OpenCvImage)image.Clone();
             bordered.CopyMakeBorder(1, 1, 2, 2, BorderType.Constant, Color.White);
             Assert.Equal((12, 8, 255, At(image, 0, 0)), (bordered.Width, bordered.Height, At(bordered, 0, 0), At(bordered, 2, 1)));
+            // The default border is OpenCV's, reflecting about the edge pixel.
+            var reflected = (OpenCvImage)image.Clone();
+            reflected.CopyMakeBorder(1, 1, 2, 2, BorderType.Default, Color.White);
+            Assert.Equal(At(image, 2, 1), At(reflected, 0, 0));
 
             var canvas = (OpenCvImage)image.CreateZeroedImage();
             using var patch = Gray(2, 2, (x, y) => 99);
             canvas.PasteImage(patch, 7, 5);
             Assert.Equal((99, 0), (At(canvas, 7, 5), At(canvas, 6, 5)));
+            var colourCanvas = Make(8, 6, 3, (x, y, c) => 0);
+            using var alphaPatch = Make(2, 2, 4, (x, y, c) => (byte)(c == 3 ? 255 : 50 + c));
+            colourCanvas.PasteImage(alphaPatch, 3, 3);
+            Assert.Equal((50, 52, 0), (At(colourCanvas, 4, 4, 0), At(colourCanvas, 4, 4, 2), At(colourCanvas, 2, 3, 0)));
             using var pasteMask = Gray(8, 6, (x, y) => (byte)(x == 0 ? 255 : 0));
             var masked = (OpenCvImage)image.CreateZeroedImage();
             masked.PasteImage(image, pasteMask);
@@ -298,6 +321,10 @@ namespace Belsarel.VI.Core.Tests.OpenCv
             Assert.Equal(3, heat.ChannelNum);
             using var heatMasked = single.CreateHeatmapImage(0.5, true, out var heatBlobs);
             Assert.Single(heatBlobs);
+
+            // A blob whose box has a margin round its component: the component stays in place.
+            using var blobImage = single.GetBlobImage(new Blob { Rect = new Rectangle(3, 3, 14, 14), Area = 100, Threshold = 0.5 });
+            Assert.Equal((255, 0), (At(blobImage, 5, 5), At(blobImage, 15, 15)));
         }
 
         [Fact]
@@ -307,8 +334,7 @@ namespace Belsarel.VI.Core.Tests.OpenCv
             using var mask = Gray(4, 1, (x, y) => (byte)(x >= 2 ? 255 : 0));
             Assert.Equal((25, 35), (image.Mean(), image.Mean(mask)));
             Assert.Equal((40.0, 30.0), (image.Max(), image.Min(mask)));
-            // Variance returns the standard deviation (see OpenCvImage.Variance).
-            Assert.Equal(5.0, image.Variance(mask), 6);
+            Assert.Equal(25.0, image.Variance(mask), 6);
             Assert.Equal(100.0, image.Sum());
             Assert.False(image.IsAllZero());
             using var zero = image.CreateZeroedImage();
