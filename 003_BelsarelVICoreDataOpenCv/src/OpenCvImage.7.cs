@@ -574,19 +574,6 @@ namespace Belsarel.VI.Core.Data.OpenCv
             OpenCvImage addImage = null;
             try
             {
-                var cropedImageCount = 0;
-                foreach (var item in imagesFilePath)
-                {
-                    if (item.Value != null && item.Value.Any())
-                    {
-                        cropedImageCount += item.Value.Count;
-                    }
-                    else
-                    {
-                        cropedImageCount++;
-                    }
-                }
-
                 // Each crop, or each whole image when its box list is null or empty, counts as one
                 // part. The n-th part is blended in at weight 1/n, so 3 crops from one file plus 1
                 // whole file give 4 parts and a weight of 0.25 each in the result.

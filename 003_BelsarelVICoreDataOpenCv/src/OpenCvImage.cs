@@ -564,26 +564,10 @@ namespace Belsarel.VI.Core.Data.OpenCv
                     return null;
                 }
 
-                int count = 0;
-                // Each bounding box counts as one sample. An entry whose box list is null or empty
-                // counts once, as the whole image.
-                foreach (var imageFilePath in imagesFilePath)
-                {
-                    if (imageFilePath.Value != null && imageFilePath.Value.Any())
-                    {
-                        foreach (var vecItem in imageFilePath.Value)
-                        {
-                            count++;
-                        }
-                    }
-                    else
-                    {
-                        count++;
-                    }
-                }
-
-                // The n-th sample goes in with weight 1 / n, so with files with 3 boxes and 1 box
-                // plus one file with no boxes each of the 5 samples weighs 0.2 in the mean.
+                // Each bounding box counts as one sample, and an entry whose box list is null or
+                // empty counts once, as the whole image. The n-th sample goes in with weight 1 / n,
+                // so with files with 3 boxes and 1 box plus one file with no boxes each of the 5
+                // samples weighs 0.2 in the mean.
                 var added = 1;
                 bool isFirst = true;
                 // The first entry in the dictionary's enumeration order fixes the shape of the
